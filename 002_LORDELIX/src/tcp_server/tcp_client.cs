@@ -1,0 +1,203 @@
+using System;
+using System.Text;
+using System.Threading;
+using System.Net.Sockets;
+
+namespace tcp_server
+{
+	public class tcp_client
+	{		
+		public delegate void ReadEventHandler(object sender, TCPEventArgs e);
+		public delegate void DisconnectEventHandler(object sender, TCPEventArgs e);
+		public event ReadEventHandler BeginRead;
+		public event DisconnectEventHandler BeginDisconnect;
+		
+		private Socket msockClient;
+		private int mintBuffer = 4096;
+		private int mintID = 0;
+        public byte[] CacheByteBuffer = new byte[0];
+        logging log = new logging();
+		private byte[] mbytBuffer;
+		private byte[] mstrMessage = new byte[0];
+
+		public int id
+		{
+			get{ return mintID; }
+		}
+
+		public int buffer
+		{
+			get{ return mintBuffer; }
+            set { mintBuffer = value; }
+		}
+
+		public bool Connected
+		{
+			get
+			{
+				if(msockClient == null)
+					return false;
+				else
+					return msockClient.Connected;
+			}
+		}
+
+		public System.Net.EndPoint RemoteEndPoint
+		{
+			get
+			{
+				return msockClient.RemoteEndPoint;
+			}
+		}
+
+		public tcp_client(Socket client,int id)
+		{
+			msockClient = client;
+			mintID = id;
+
+			mbytBuffer = new byte[mintBuffer];
+			msockClient.BeginReceive(mbytBuffer, 0, mbytBuffer.Length, SocketFlags.None, new AsyncCallback(this.BeginReceive), msockClient);
+		}
+
+		public void Write(string value)
+		{
+            try
+            {
+				if(msockClient != null)
+				{
+					if(msockClient.Connected)
+					{
+						byte[] data = Encoding.ASCII.GetBytes(value.ToCharArray());
+						msockClient.Send(data,data.Length,SocketFlags.None);
+					}
+				}
+			}
+			catch(Exception e)
+			{
+				log.error(this.GetType().ToString(), "Write(string):",e);
+                throw e;
+			}
+		}
+		
+		public void Write(byte[] byte_data)
+		{
+            try
+            {
+				if(msockClient != null)
+				{
+					if(msockClient.Connected == true)
+					{
+						msockClient.Send(byte_data,byte_data.Length,SocketFlags.None);
+					}
+				}
+			}
+			catch(Exception e)
+			{
+				log.error(this.GetType().ToString(), "Write(byte[]):", e);
+				throw e;
+            }
+		}
+
+		public void WriteLine(string value)
+		{
+			Write(value + "\r\n");
+		}
+
+		public void DisconnectSocket()
+		{
+			if(msockClient == null)
+				return;
+			
+			TCPEventArgs tcpe = new TCPEventArgs(null,mintID,msockClient.RemoteEndPoint);
+			try
+			{
+				if(msockClient.Connected)
+				{
+					mintID = -1;
+					//MSDN Website recommended way to close a socket
+					msockClient.Shutdown(SocketShutdown.Both);
+					Thread.Sleep(10);
+					msockClient.Close();
+					msockClient = null;
+				}
+			}
+			catch(Exception e)
+			{
+                log.error(this.GetType().ToString(), "DisconnectSocket():", e);
+                throw e;
+			}
+
+			if( BeginDisconnect != null )
+			{
+					BeginDisconnect(this, tcpe);
+			}
+		}
+		
+		private void BeginReceive(IAsyncResult ar)
+		{
+			int x = 0;
+			try
+			{
+				Socket sock = (Socket)ar.AsyncState;
+				if(mintID < 0) return;
+				int bytes = sock.EndReceive(ar);//returns # of bytes, or 0
+				if(bytes > 0)
+				{
+                    x = 0;
+                    if (CacheByteBuffer.Length > 0)
+                    {
+                        //if we have stuff in our cache let's add it
+						x=100;
+                        byte[] array = new byte[mstrMessage.Length + bytes + CacheByteBuffer.Length];
+						x=200;
+                        Array.Copy(CacheByteBuffer, array, CacheByteBuffer.Length);
+						x=300;
+                        Array.Copy(mstrMessage, 0, array, CacheByteBuffer.Length, mstrMessage.Length);
+						x=400;
+                        Array.Copy(mbytBuffer, 0, array, mstrMessage.Length + CacheByteBuffer.Length, bytes);
+						x=500;
+                        mstrMessage = new byte[array.Length];
+						x=600;
+                        Array.Copy(array, mstrMessage, array.Length);
+						x=700;
+                        CacheByteBuffer = new byte[0];
+                    }
+                    else
+                    {
+						x=800;
+                        byte[] array = new byte[mstrMessage.Length + bytes];
+						x=900;
+                        Array.Copy(mstrMessage, array, mstrMessage.Length);
+						x=1000;
+                        Array.Copy(mbytBuffer, 0, array, mstrMessage.Length, bytes);
+						x=1100;
+                        mstrMessage = new byte[array.Length];
+						x=1200;
+                        Array.Copy(array, mstrMessage, array.Length);
+                    }
+
+
+					if(BeginRead != null)
+						BeginRead(this, new TCPEventArgs(mstrMessage,mintID,sock.RemoteEndPoint));
+					if(sock.Connected == true)
+						sock.BeginReceive(mbytBuffer, 0, mbytBuffer.Length, SocketFlags.None, new AsyncCallback(this.BeginReceive), sock);
+				}
+				else
+				{
+					DisconnectSocket();
+				}
+				mstrMessage = new byte[0];
+			}
+			catch(SocketException se)
+			{
+				if(se.NativeErrorCode == 10054)//connection reset by peer
+					DisconnectSocket();
+				else
+				{
+                    log.error(this.GetType().ToString(), "BeginReceive(IAsyncResult) "+x.ToString()+":", se);
+                    DisconnectSocket();
+				}
+			}
+		}
+	}
+}
