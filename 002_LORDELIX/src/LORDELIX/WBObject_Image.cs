@@ -91,7 +91,7 @@ namespace LORDELIX
 		public override NetMsgObj_Send GetSendMsg(int index)
 		{
 			NetMsgObj_Send msg = new NetMsgObj_Send();
-			msg.Write((byte)WB_Types.Image);
+			msg.Write((byte)NetMsg.WBImageInfo);
 			msg.Write(index);
 			msg.Write(GetHashFromImage());
 			msg.Write(_X);
@@ -120,7 +120,7 @@ namespace LORDELIX
             //n+25 = BackGroundTransparent
             //n+26 - n+34 ImageFormat
             NetMsgObj_Send msg = new NetMsgObj_Send();
-            msg.Write((byte)WB_Types.ImageComplete);
+            msg.Write((byte)NetMsg.WBImage);
             msg.Write(index);
             msg.Write(BildDatei.ToArray());
             msg.Write(width);
@@ -214,7 +214,7 @@ namespace LORDELIX
 			MemoryStream newms = new MemoryStream( _mToCompress.ToArray() );
 			newms.Position = 0;
 			MemoryStream compressedStream = new MemoryStream();
-			BZip2.Compress( newms, compressedStream, 4096 );
+			BZip2.Compress( newms, compressedStream, false, 4096 );
 			newms.Close();
 			return compressedStream;
 		}
@@ -224,7 +224,7 @@ namespace LORDELIX
 			MemoryStream newms = new MemoryStream( _mToDecompress.ToArray() );
 			newms.Position = 0;
 			MemoryStream decompressedStream = new MemoryStream();
-			BZip2.Decompress( newms, decompressedStream );
+			BZip2.Decompress( newms, decompressedStream, false );
 			return decompressedStream;
 		}
 

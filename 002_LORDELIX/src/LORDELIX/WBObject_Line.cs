@@ -40,7 +40,7 @@ namespace LORDELIX
 		public override NetMsgObj_Send GetSendMsg(int index)
 		{
 			NetMsgObj_Send msg = new NetMsgObj_Send();
-			msg.Write((byte)WB_Types.Line);
+			msg.Write((byte)NetMsg.WBLine);
 			msg.Write(index);
 			msg.Write(this.color.ToArgb());
 			msg.Write(drawwidth);

@@ -70,7 +70,7 @@ namespace LORDELIX
 			//26 - ... = Punkte
 
 			NetMsgObj_Send msg = new NetMsgObj_Send();
-			msg.Write((byte)WB_Types.Lines);
+			msg.Write((byte)NetMsg.WBLines);
 			msg.Write(index);
 			msg.Write(this.color.ToArgb());
 			msg.Write(drawwidth);

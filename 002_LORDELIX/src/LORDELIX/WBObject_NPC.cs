@@ -52,7 +52,7 @@ namespace LORDELIX
 		public override NetMsgObj_Send GetSendMsg(int index)
 		{
 			NetMsgObj_Send msg = new NetMsgObj_Send();
-			msg.Write((byte)WB_Types.NPC);
+			msg.Write((byte)NetMsg.WBNPC);
 			msg.Write(index);
 			msg.Write(this.color.ToArgb());
 			msg.Write(drawwidth);

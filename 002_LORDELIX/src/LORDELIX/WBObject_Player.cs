@@ -33,7 +33,7 @@ namespace LORDELIX
 		public override NetMsgObj_Send GetSendMsg(int index)
 		{
 			NetMsgObj_Send msg = new NetMsgObj_Send();
-			msg.Write((byte)WB_Types.Players);
+			msg.Write((byte)NetMsg.WBPlayer);
 			msg.Write(index);
 			msg.Write(color.ToArgb());
 			msg.Write(drawwidth);

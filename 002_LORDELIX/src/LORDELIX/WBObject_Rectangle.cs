@@ -44,7 +44,7 @@ namespace LORDELIX
 		public override NetMsgObj_Send GetSendMsg(int index)
 		{
 			NetMsgObj_Send msg = new NetMsgObj_Send();
-			msg.Write((byte)WB_Types.Rect);
+			msg.Write((byte)NetMsg.WBRectangle);
 			msg.Write(index);
 			msg.Write(this.color.ToArgb());
 			msg.Write(drawwidth);

@@ -56,6 +56,11 @@ namespace tcp_server
 			mintID = id;
 
 			mbytBuffer = new byte[mintBuffer];
+		}
+
+		// Called once BeginRead has a handler: bytes read before that would be lost.
+		public void StartReceive()
+		{
 			msockClient.BeginReceive(mbytBuffer, 0, mbytBuffer.Length, SocketFlags.None, new AsyncCallback(this.BeginReceive), msockClient);
 		}
 

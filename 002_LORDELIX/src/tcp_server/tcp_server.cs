@@ -236,11 +236,12 @@ namespace tcp_server
                     //Search for an open array index for the user
                     if (clients[x] == null)
                     {
+                        // EndAccept throws once stop() has closed the listener, so it comes before the count.
+                        clients[x] = new tcp_client(list.EndAccept(ar), x);
                         mintConnections++;	  
                         //x is our index                      
                         mintConnectionIDs.Add(x);
 
-                        clients[x] = new tcp_client(list.EndAccept(ar), x);
                         clients[x].BeginRead += new tcp_client.ReadEventHandler(ReadSocket);
                         clients[x].BeginDisconnect += new tcp_client.DisconnectEventHandler(DisconnectSocket);
 
@@ -248,6 +249,7 @@ namespace tcp_server
                         {
                             BeginConnect(clients[x], new TCPEventArgs(null,x, clients[x].RemoteEndPoint));
                         }
+                        clients[x].StartReceive();
                         break;
                     }
                     else
@@ -260,6 +262,10 @@ namespace tcp_server
                     }
                 }
                 list.BeginAccept(new AsyncCallback(BeginAccept), list);
+            }
+            catch (ObjectDisposedException)
+            {
+                // stop() closed the listener; Mono keeps its Handle, so the check above misses it.
             }
             catch (Exception e)
             {
