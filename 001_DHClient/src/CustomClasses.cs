@@ -147,7 +147,7 @@ namespace DH_Client
         public override NetMsgObj_Send GetSendMsg(int index)
         {
             NetMsgObj_Send _msg = new NetMsgObj_Send();
-            _msg.Write((Byte)MessageId.CircleObject);
+            _msg.Write((Byte)NetMsg.WBCircle);
            
             _msg.Write(index);
             _msg.Write(color.ToArgb());
@@ -204,7 +204,7 @@ namespace DH_Client
         public override NetMsgObj_Send GetSendMsg(int index)
         {
             NetMsgObj_Send _msg = new NetMsgObj_Send();
-            _msg.Write((Byte)MessageId.ThrowGridCircle);
+            _msg.Write((Byte)NetMsg.WBGridCircle);
             _msg.Write(index );
             _msg.Write(OffsetX);
             _msg.Write(OffsetY);
@@ -326,7 +326,7 @@ namespace DH_Client
 
             NetMsgObj_Send _msg = new NetMsgObj_Send();
            
-            _msg.Write((Byte)MessageId.GetImageHash);
+            _msg.Write((Byte)NetMsg.WBImageInfo);
             _msg.Write( index );
             _msg.Write((GetHashFromImage()));
             _msg.Write(_X);
@@ -343,7 +343,7 @@ namespace DH_Client
         public  NetMsgObj_Send GetSendMsgComplete(int index) {
 
             NetMsgObj_Send _msg = new NetMsgObj_Send();
-            _msg.Write((Byte)MessageId.ThrowImage);
+            _msg.Write((Byte)NetMsg.WBImage);
             _msg.Write(index);
             MemoryStream BildG = CompressMemorystream(BildDatei);
             _msg.Write(BildG.ToArray());
@@ -475,7 +475,7 @@ namespace DH_Client
             MemoryStream OriginalStream = new MemoryStream(_mToCompress.ToArray());
             OriginalStream.Position = 0;
             MemoryStream _mAfterCompress = new MemoryStream();
-            BZip2.Compress(OriginalStream, _mAfterCompress, 4096);
+            BZip2.Compress(OriginalStream, _mAfterCompress, false, 4096);
             OriginalStream.Close();
             return _mAfterCompress;
         }
@@ -485,7 +485,7 @@ namespace DH_Client
             MemoryStream OriginalStream = new MemoryStream(_mToDecompress.ToArray());
             OriginalStream.Position = 0;
             MemoryStream _mAfterDecompress = new MemoryStream();
-            BZip2.Decompress(OriginalStream, _mAfterDecompress);
+            BZip2.Decompress(OriginalStream, _mAfterDecompress, false);
             return _mAfterDecompress;
 
         }
@@ -560,7 +560,7 @@ namespace DH_Client
         /// </summary>
         public override NetMsgObj_Send GetSendMsg(int index) {
             NetMsgObj_Send _msg = new NetMsgObj_Send();
-            _msg.Write((Byte)MessageId.LineObject);
+            _msg.Write((Byte)NetMsg.WBLine);
             _msg.Write(index);
             _msg.Write(color.ToArgb());
             _msg.Write(drawwidth);
@@ -644,7 +644,7 @@ namespace DH_Client
         /// </summary>
         public override NetMsgObj_Send GetSendMsg(int index) {
             NetMsgObj_Send _msg = new NetMsgObj_Send();
-            _msg.Write((Byte)MessageId.LinesObject);
+            _msg.Write((Byte)NetMsg.WBLines);
             _msg.Write(index);
             _msg.Write(color.ToArgb());
             _msg.Write(drawwidth);
@@ -873,7 +873,7 @@ namespace DH_Client
         public override NetMsgObj_Send GetSendMsg(int index)
         {
             NetMsgObj_Send _msg = new NetMsgObj_Send();
-            _msg.Write((Byte)MessageId.NPCObject);
+            _msg.Write((Byte)NetMsg.WBNPC);
             _msg.Write(index);
             _msg.Write( color.ToArgb());
             _msg.Write(drawwidth);
@@ -1000,7 +1000,7 @@ namespace DH_Client
         public override NetMsgObj_Send GetSendMsg(int index)
         {
             NetMsgObj_Send _msg = new NetMsgObj_Send();
-            _msg.Write((Byte)MessageId.PlayerObject);
+            _msg.Write((Byte)NetMsg.WBPlayer);
             _msg.Write(index);
             _msg.Write(color.ToArgb());
             _msg.Write(drawwidth);
@@ -1145,7 +1145,7 @@ namespace DH_Client
         public override NetMsgObj_Send GetSendMsg(int index)
         {
             NetMsgObj_Send _msg = new NetMsgObj_Send();
-            _msg.Write((Byte)MessageId.RecObject);
+            _msg.Write((Byte)NetMsg.WBRectangle);
             _msg.Write(index);
             _msg.Write(color.ToArgb());
             _msg.Write(drawwidth);
@@ -1218,7 +1218,7 @@ namespace DH_Client
         public override NetMsgObj_Send GetSendMsg(int index)
         {
             NetMsgObj_Send _msg = new NetMsgObj_Send();
-            _msg.Write((Byte)MessageId.TextObject);
+            _msg.Write((Byte)NetMsg.WBText);
             _msg.Write(index);
             _msg.Write(color.ToArgb());
             _msg.Write(drawwidth);

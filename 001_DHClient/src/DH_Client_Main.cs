@@ -7,9 +7,6 @@ using System.Windows.Forms;
 using System.IO;
 using System.Timers;
 
-using Dwarf_Herders_NetMsg;
-using Dwarf_Herders_PingTimer;
-
 namespace DH_Client
 {
 	public class DH_Client_Main
@@ -67,7 +64,7 @@ namespace DH_Client
 					
 					msg_type = _msg_buffer.ReadByte();
 					
-					if((NetMsg)msg_type == NetMsg.Image)
+					if((NetMsg)msg_type == NetMsg.WBImage)
 					{
 						if(long.Parse(_main_frm.lbl_ReceivingImage.Tag.ToString()) < DateTime.Now.Ticks)
 						{
@@ -578,7 +575,7 @@ namespace DH_Client
 						else
 						{
 							NetMsgObj_Send msg = new NetMsgObj_Send();
-							msg.Write((byte)NetMsg.WBNOImage);
+							msg.Write((byte)NetMsg.NeedImage);
 							msg.Write(_ikey);
 							SendData(msg);
 						}
@@ -754,7 +751,7 @@ namespace DH_Client
 			_WB.Dispose();
 			_main_frm._WB = new Whiteboard(this);
 
-			_WB.Paint_Mode = (byte)Mode.ModePlayer;
+			_WB.Paint_Mode = (byte)PaintModes.Player;
 			
 			_WB.DoPaint();
 			
@@ -1018,7 +1015,7 @@ namespace DH_Client
 		public void SendNickName(string nick)
 		{
 			NetMsgObj_Send _msg = new NetMsgObj_Send();
-			_msg.Write((byte)NetMsg.NickName);
+			_msg.Write((byte)NetMsg.SendNickname);
 			_msg.Write(nick);
 			SendData(_msg);
 		}

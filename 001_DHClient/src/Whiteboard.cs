@@ -51,8 +51,6 @@ namespace DH_Client
 		[NonSerialized()]
 		private double lastPaintTemp = 0;
 		[NonSerialized()]
-		private RubberbandRectangle _RBR = new RubberbandRectangle();
-		[NonSerialized()]
 		private Bitmap offScreenBmp;
 		[NonSerialized()]
 		public Bitmap bmptemp;//Wird zum Anzeigen temporärer Objekte benötigt

@@ -1934,8 +1934,8 @@ namespace DH_Client
 					}
 					
 				}
-					BinarySerialization _bserial = new BinarySerialization();
-					_bserial.Save(filename, _WB);
+					ObjectXMLSerializer _bserial = new ObjectXMLSerializer();
+					_bserial.Save(_WB, filename, SerializedFormatType.Binary);
 				foreach (int _key in _pchars.Keys)
 				{
 					_WB.WB_Objects.Add(_key, _pchars[_key]);
@@ -1953,34 +1953,37 @@ namespace DH_Client
 			openFileDialog1.Filter		= "Whiteboard Files|*.wbf";
 			openFileDialog1.DefaultExt	= "*.wbf";
 			if(openFileDialog1.ShowDialog() == DialogResult.OK)
-			{
-				BinarySerialization _bserial = new BinarySerialization();
+				return LoadWB(openFileDialog1.FileName);
+			return false;
+		}
 
-                if (_DH_Client.IsConnected) _WB.DeleteAllObjects();
-				
-				Byte oldPaintmode = _WB.Paint_Mode;
-				_WB.Dispose();
-				_WB = null;
-				_WB = new Whiteboard(_DH_Client);
-				_WB = (Whiteboard)_bserial.Load(openFileDialog1.FileName);
-				_WB.InitWB(_DH_Client);
-				_WB.Paint_Mode = oldPaintmode;
-				lock (_WB)
+		public bool LoadWB(string filename)
+		{
+			ObjectXMLSerializer _bserial = new ObjectXMLSerializer();
+
+			if (_DH_Client.IsConnected) _WB.DeleteAllObjects();
+			
+			Byte oldPaintmode = _WB.Paint_Mode;
+			_WB.Dispose();
+			_WB = null;
+			_WB = new Whiteboard(_DH_Client);
+			_WB = (Whiteboard)_bserial.Load(_WB, filename, SerializedFormatType.Binary);
+			_WB.InitWB(_DH_Client);
+			_WB.Paint_Mode = oldPaintmode;
+			lock (_WB)
+			{
+				foreach (int _key in _WB.WB_Objects.Keys)
 				{
-					foreach (int _key in _WB.WB_Objects.Keys)
+					if (_WB.WB_Objects[_key].GetType() == typeof(WBObject_NPC) || _WB.WB_Objects[_key].GetType() == typeof(WBObject_Player))
 					{
-						if (_WB.WB_Objects[_key].GetType() == typeof(WBObject_NPC) || _WB.WB_Objects[_key].GetType() == typeof(WBObject_Player))
-						{
-							((WBObject_NPC)_WB.WB_Objects[_key])._WB = _WB;
-						}
+						((WBObject_NPC)_WB.WB_Objects[_key])._WB = _WB;
 					}
 				}
-				_WB._DH_Client = _DH_Client;
-				_WB.SendAllObjects();
-
-				return true;
 			}
-			return false;
+			_WB._DH_Client = _DH_Client;
+			_WB.SendAllObjects();
+
+			return true;
 		}
 
 		private void frmMain_Resize(object sender, System.EventArgs e)

@@ -19,6 +19,8 @@ namespace tcp_server
         logging log = new logging();
 		private byte[] mbytBuffer;
 		private byte[] mstrMessage = new byte[0];
+		// Kept from the start: Mono asks the socket each time, which fails once the peer has reset it.
+		private System.Net.EndPoint mRemoteEndPoint;
 
 		public int id
 		{
@@ -46,7 +48,7 @@ namespace tcp_server
 		{
 			get
 			{
-				return msockClient.RemoteEndPoint;
+				return mRemoteEndPoint;
 			}
 		}
 
@@ -54,6 +56,7 @@ namespace tcp_server
 		{
 			msockClient = client;
 			mintID = id;
+			mRemoteEndPoint = client.RemoteEndPoint;
 
 			mbytBuffer = new byte[mintBuffer];
 		}
@@ -113,7 +116,7 @@ namespace tcp_server
 			if(msockClient == null)
 				return;
 			
-			TCPEventArgs tcpe = new TCPEventArgs(null,mintID,msockClient.RemoteEndPoint);
+			TCPEventArgs tcpe = new TCPEventArgs(null,mintID,mRemoteEndPoint);
 			try
 			{
 				if(msockClient.Connected)

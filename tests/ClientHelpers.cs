@@ -1,0 +1,127 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using DH_Client;
+using Xunit;
+
+/// <summary>The client program as frmMain starts it, its window shown, under a nickname of the test's.</summary>
+public sealed class RunningClient : IDisposable
+{
+	public readonly frmMain Form;
+
+	public RunningClient(string nick)
+	{
+		File.Delete("settings.xml");
+		Form = new frmMain();
+		// The image cache goes beside the tests, not beside the test host.
+		App_Path.AppPath = Environment.CurrentDirectory;
+		Form.ChangeNickName(nick);
+		Form.Show();
+	}
+
+	public DH_Client_Main DH { get { return Form._DH_Client; } }
+	public Whiteboard WB { get { return Form._WB; } }
+
+	/// <summary>Connects as the Connect button does, and waits for the nick list.</summary>
+	public RunningClient Connect()
+	{
+		Form.txt_server.Text = "127.0.0.1";
+		Form.btn_connect.PerformClick();
+		Assert.True(RunningServer.WaitFor(() => DH.UserIDs.ContainsKey(Form.MyNickname)), "not connected");
+		return this;
+	}
+
+	/// <summary>Types a line into the chat box and presses Enter.</summary>
+	public void Type(string line)
+	{
+		Form.txt_chat_input.Text = line;
+		Handler("txt_chat_input_KeyPress", new KeyPressEventArgs('\r'));
+	}
+
+	public bool Sees(string text)
+	{
+		return RunningServer.WaitFor(() => Form.txt_chat_log.Text.Contains(text));
+	}
+
+	/// <summary>Runs one of frmMain's private event handlers, as the control it is wired to does.</summary>
+	public void Handler(string name, EventArgs e)
+	{
+		typeof(frmMain).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Form, new object[] { null, e });
+	}
+
+	/// <summary>A mouse button pressed, and let go, at x,y on the board.</summary>
+	public void Click(MouseButtons button, int x, int y)
+	{
+		Handler("pictureBox1_MouseDown", new MouseEventArgs(button, 1, x, y, 0));
+		Handler("pictureBox1_MouseUp", new MouseEventArgs(button, 1, x, y, 0));
+	}
+
+	/// <summary>A left drag on the board from one point to another.</summary>
+	public void Drag(int x1, int y1, int x2, int y2)
+	{
+		Handler("pictureBox1_MouseDown", new MouseEventArgs(MouseButtons.Left, 1, x1, y1, 0));
+		Handler("pictureBox1_MouseMove", new MouseEventArgs(MouseButtons.Left, 0, (x1 + x2) / 2, (y1 + y2) / 2, 0));
+		Handler("pictureBox1_MouseMove", new MouseEventArgs(MouseButtons.Left, 0, x2, y2, 0));
+		Handler("pictureBox1_MouseUp", new MouseEventArgs(MouseButtons.Left, 1, x2, y2, 0));
+	}
+
+	/// <summary>Picks a tool of the toolbar (0 select, 1 line, ... 9 NPC, 10 player).</summary>
+	public void Tool(int index)
+	{
+		ToolBarButton button = Form.toolBar1.Buttons[index];
+		typeof(frmMain).GetMethod("toolBar1_ButtonClick", BindingFlags.NonPublic | BindingFlags.Instance)
+			.Invoke(Form, new object[] { null, new ToolBarButtonClickEventArgs(button) });
+	}
+
+	/// <summary>The board's objects of one type.</summary>
+	public ArrayList Objects(Type type)
+	{
+		ArrayList found = new ArrayList();
+		foreach (int key in WB.WB_Objects_Indices)
+			if (WB.WB_Objects[key].GetType() == type) found.Add(WB.WB_Objects[key]);
+		return found;
+	}
+
+	/// <summary>Answers the next modal dialog (an input box, a message box) when it opens.</summary>
+	public static void AnswerDialog(Action<System.Windows.Forms.Form> answer)
+	{
+		System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+		timer.Interval = 50;
+		timer.Tick += delegate
+		{
+			foreach (System.Windows.Forms.Form f in new ArrayList(Application.OpenForms))
+			{
+				if (f.Modal)
+				{
+					timer.Dispose();
+					answer(f);
+					return;
+				}
+			}
+		};
+		timer.Start();
+	}
+
+	/// <summary>Types the text into the next input box and presses OK.</summary>
+	public static void AnswerInputBox(string text)
+	{
+		AnswerDialog(delegate (System.Windows.Forms.Form f)
+		{
+			foreach (Control c in f.Controls)
+				if (c is TextBox) c.Text = text;
+			f.DialogResult = DialogResult.OK;
+		});
+	}
+
+	public void Dispose()
+	{
+		if (DH.IsConnected)
+			Form.btn_connect.PerformClick();
+		Form.Dispose();
+		// the server takes one leaving client at a time
+		Thread.Sleep(50);
+	}
+}
