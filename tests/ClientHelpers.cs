@@ -34,6 +34,15 @@ public sealed class RunningClient : IDisposable
 		return this;
 	}
 
+	/// <summary>File > Register as GM with the server's password.</summary>
+	public RunningClient BecomeGM()
+	{
+		AnswerInputBox("defaultpass");
+		Handler("mi_RegisterGM_Click", EventArgs.Empty);
+		Assert.True(RunningServer.WaitFor(() => DH.isGM), "not GM: " + Form.txt_chat_log.Text);
+		return this;
+	}
+
 	/// <summary>Types a line into the chat box and presses Enter.</summary>
 	public void Type(string line)
 	{
@@ -114,6 +123,30 @@ public sealed class RunningClient : IDisposable
 				if (c is TextBox) c.Text = text;
 			f.DialogResult = DialogResult.OK;
 		});
+	}
+
+	/// <summary>Types a path into the next file dialog and presses its Save or Open button.</summary>
+	public static void AnswerFileDialog(string path)
+	{
+		AnswerDialog(delegate (System.Windows.Forms.Form f)
+		{
+			foreach (Control c in f.Controls)
+				if (c is ComboBox && !c.Text.Contains("(*.")) c.Text = path;
+			foreach (Control c in f.Controls)
+				if (c is Button && (c.Text == "Save" || c.Text == "Open")) ((Button)c).PerformClick();
+		});
+	}
+
+	/// <summary>The board painted as the program paints it, read back as a bitmap.</summary>
+	public System.Drawing.Bitmap Paint()
+	{
+		System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(1400, 1050);
+		using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bitmap))
+		{
+			// DoPaint leaves out a paint that comes within 30 ms of the last one
+			Assert.True(RunningServer.WaitFor(() => { Thread.Sleep(40); return WB.DoPaint(g); }));
+		}
+		return bitmap;
 	}
 
 	public void Dispose()
