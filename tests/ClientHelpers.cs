@@ -64,6 +64,8 @@ public sealed class RunningClient : IDisposable
 	/// <summary>A mouse button pressed, and let go, at x,y on the board.</summary>
 	public void Click(MouseButtons button, int x, int y)
 	{
+		// a click on a window brings it to the front
+		Form.Activate();
 		Handler("pictureBox1_MouseDown", new MouseEventArgs(button, 1, x, y, 0));
 		Handler("pictureBox1_MouseUp", new MouseEventArgs(button, 1, x, y, 0));
 	}
@@ -71,6 +73,7 @@ public sealed class RunningClient : IDisposable
 	/// <summary>A left drag on the board from one point to another.</summary>
 	public void Drag(int x1, int y1, int x2, int y2)
 	{
+		Form.Activate();
 		Handler("pictureBox1_MouseDown", new MouseEventArgs(MouseButtons.Left, 1, x1, y1, 0));
 		Handler("pictureBox1_MouseMove", new MouseEventArgs(MouseButtons.Left, 0, (x1 + x2) / 2, (y1 + y2) / 2, 0));
 		Handler("pictureBox1_MouseMove", new MouseEventArgs(MouseButtons.Left, 0, x2, y2, 0));
@@ -143,8 +146,9 @@ public sealed class RunningClient : IDisposable
 		System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(1400, 1050);
 		using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bitmap))
 		{
-			// DoPaint leaves out a paint that comes within 30 ms of the last one
-			Assert.True(RunningServer.WaitFor(() => { Thread.Sleep(40); return WB.DoPaint(g); }));
+			// DoPaint leaves out a paint that comes within 30 ms of the last one, and paints 30 ms
+			// later instead
+			Assert.True(RunningServer.WaitFor(() => { Thread.Sleep(100); return WB.DoPaint(g); }));
 		}
 		return bitmap;
 	}

@@ -228,6 +228,13 @@ public class ClientTests
 				stream.Write(joined, 0, joined.Length);
 				Assert.True(client.Sees("three"));
 				Assert.True(client.Sees("two"));
+
+				// the first tenth of a large image shows as the image's progress
+				byte[] image = new byte[1000];
+				BitConverter.GetBytes(1000L).CopyTo(image, 0);
+				image[8] = (byte)NetMsg.WBImage;
+				stream.Write(image, 0, 100);
+				Assert.True(RunningServer.WaitFor(() => client.Form.lbl_ReceivingImage.Text == "Receiving image - 10%"));
 			}
 			Assert.True(client.Sees("*** Disconnected!"));
 		}

@@ -21,6 +21,7 @@ public sealed class RunningServer : IDisposable
 	{
 		File.Delete("server_settings.xml");
 		Form = new frmMain();
+		Assert.Contains("TCP Server Started.", Form.txtStatus.Text);
 		// The image cache goes beside the tests, not beside the test host.
 		App_Path.AppPath = Environment.CurrentDirectory;
 		DH = (DH_main)Field(Form, "_DH");

@@ -129,10 +129,16 @@ public class WhiteboardTests
 			Assert.Equal(Color.Blue.ToArgb(), image._image.GetPixel(3, 4).ToArgb());
 			Assert.Equal(Color.Blue.ToArgb(), player.Paint().GetPixel(803, 404).ToArgb());
 
+			// a client without the image in its cache asks the server for it
+			NetMsgObj_Read info = new NetMsgObj_Read(image.GetSendMsg(0).ReadAll());
+			info.ReadByte();
+			info.ReadInt32();
+			System.IO.File.Delete(App_Path.AppPath + "\\cache\\" + info.ReadString());
 			using (RunningClient later = new RunningClient("Lee").Connect())
 			{
 				Assert.True(RunningServer.WaitFor(() => later.WB.WB_Objects.Count == 8));
 				Assert.Equal("", later.Form.lbl_ReceivingObjects.Text);
+				Assert.True(RunningServer.WaitFor(() => later.Objects(typeof(WBObject_Image)).Count == 1));
 			}
 		}
 	}

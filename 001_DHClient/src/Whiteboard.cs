@@ -1450,15 +1450,18 @@ namespace DH_Client
 		}//Methode zum Exportieren des Whiteboards
 		/// <summary>
 		/// Disposes every object and the off-screen bitmap, so the board cannot be painted
-		/// afterwards.
+		/// afterwards. It waits for a paint that a timer runs meanwhile.
 		/// </summary>
 		public void Dispose()
 		{
+			lock(this)
+			{
 			foreach(int i in this.WB_Objects_Indices)
 			{
 				((WBObject)this.WB_Objects[i]).Dispose();
 			}
 			offScreenBmp.Dispose();
+			}
 		}
 		/// <summary>
 		/// Zeichnet die Grauen gestrichelten Linien zwischen den NPCs die mit dem Spieler verbunden sind.

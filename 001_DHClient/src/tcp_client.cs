@@ -145,17 +145,25 @@ namespace tcp_client
 		}
 
 		/// <summary>
-		/// Waits until the form has run the call, so that messages are taken in the order they came.
+		/// Waits until the form has run the call, so that messages are taken in the order they
+		/// came; not once the form is closed.
 		/// </summary>
 		private void OnFormThread(MethodInvoker call)
 		{
+			Form form = _main._main_frm;
 			try
 			{
-				_main._main_frm.Invoke(call);
+				IAsyncResult result = form.BeginInvoke(call);
+				while (!result.AsyncWaitHandle.WaitOne(100))
+				{
+					if (form.IsDisposed)
+						return;
+				}
+				form.EndInvoke(result);
 			}
-			catch (ObjectDisposedException)
+			catch (Exception e)
 			{
-				// the program is closing
+				_main.log.error(this.GetType().ToString(), "OnFormThread(MethodInvoker):", e);
 			}
 		}
 
