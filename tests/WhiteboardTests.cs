@@ -144,7 +144,7 @@ public class WhiteboardTests
 	}
 
 	[Fact]
-	public void TheSelectToolSelectsMovesTurnsAndDeletes_ClearEmptiesEveryBoard()
+	public void TheSelectToolSelectsMovesTurnsDeletesAndResizesImages_ClearEmptiesEveryBoard()
 	{
 		using (RunningServer server = new RunningServer())
 		using (RunningClient gm = new RunningClient("Gm").Connect().BecomeGM())
@@ -170,6 +170,19 @@ public class WhiteboardTests
 
 			gm.Handler("frmMain_KeyDown", new KeyEventArgs(Keys.Delete));
 			Assert.True(RunningServer.WaitFor(() => player.WB.WB_Objects.Count == 1));
+
+			string path = System.IO.Path.GetFullPath("grip_image.png");
+			using (Bitmap picture = new Bitmap(30, 20)) picture.Save(path, ImageFormat.Png);
+			gm.WB.AddObject(new WBObject_Image(800, 400, path, ImageFormat.Png));
+			Assert.True(RunningServer.WaitFor(() => player.Objects(typeof(WBObject_Image)).Count == 1));
+			WBObject_Image image = (WBObject_Image)player.Objects(typeof(WBObject_Image))[0];
+			gm.Click(MouseButtons.Left, 815, 410);
+			gm.Handler("pictureBox1_MouseDown", new MouseEventArgs(MouseButtons.Left, 1, 825, 415, 0));
+			gm.Handler("pictureBox1_MouseUp", new MouseEventArgs(MouseButtons.Left, 1, 875, 445, 0));
+			Assert.True(RunningServer.WaitFor(() => image.width == 75 && image.height == 50));
+			gm.Click(MouseButtons.Right, 870, 445);
+			Assert.True(RunningServer.WaitFor(() => image.width == 30 && image.height == 20));
+
 			gm.Handler("mi_ClearWB_Click", EventArgs.Empty);
 			Assert.True(RunningServer.WaitFor(() => player.WB.WB_Objects.Count == 0));
 			Assert.Empty(gm.WB.WB_Objects);
