@@ -17,7 +17,7 @@ public class AttributeBoxTests
 	static void AddAttribute(frmNPCInfo info, string name)
 	{
 		((TextBox)typeof(frmNPCInfo).GetField("txt_AddAttribute", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(info)).Text = name;
-		typeof(frmNPCInfo).GetMethod("btn_AddAttribute_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(info, new object[] { null, EventArgs.Empty });
+		RunningServer.Click(info, "btn_AddAttribute_Click");
 	}
 
 	static WBObject_NPC PlaceNPC(RunningClient gm, int x, int y)
@@ -62,7 +62,7 @@ public class AttributeBoxTests
 			Assert.Null(npc.AttributeBox.GetAttributeEntry("HP"));
 
 			PlaceNPC(gm, 200, 100);
-			typeof(frmNPCInfo).GetMethod("btn_RefreshNPCs_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(info, new object[] { null, EventArgs.Empty });
+			RunningServer.Click(info, "btn_RefreshNPCs_Click");
 			Assert.Equal(3, info.lst_NPCs.Items.Count);
 			info.Dispose();
 		}
@@ -111,7 +111,7 @@ public class AttributeBoxTests
 			dialog.IBE["1"].Value = "15";
 			dialog.IBE["Pia"].Value = "18";
 			dialog.txt_TextToAdd.Text = "R1";
-			typeof(frmInitiativeBox).GetMethod("btn_OK_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dialog, new object[] { null, EventArgs.Empty });
+			RunningServer.Click(dialog, "btn_OK_Click");
 
 			Assert.True(RunningServer.WaitFor(() => player.Objects(typeof(WBObject_AttributeBox)).Count == 1));
 			WBObject_AttributeBox box = (WBObject_AttributeBox)player.Objects(typeof(WBObject_AttributeBox))[0];

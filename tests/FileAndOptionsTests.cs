@@ -105,7 +105,7 @@ public class FileAndOptionsTests
 			Set(options, "chk_AutoSaveWB", c => ((CheckBox)c).Checked = false);
 			Set(options, "txt_OneCellDistance", c => c.Text = "1.5");
 			Set(options, "cmb_DistanceString", c => c.Text = "m");
-			typeof(Options).GetMethod("btn_OK_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(options, new object[] { null, EventArgs.Empty });
+			RunningServer.Click(options, "btn_OK_Click");
 
 			Assert.True(player.Sees("* Gm is now known as Zed"));
 			Assert.False(gm.Form.trckbar_GridSpacing.Visible);

@@ -205,7 +205,7 @@ public class WhiteboardTests
 			dialog.Show();
 			foreach (GUI_PlayerControlledNPCs_Store row in dialog.PCNPCS.Values)
 				((ComboBox)typeof(GUI_PlayerControlledNPCs_Store).GetField("cmb", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(row)).Text = "Pia";
-			typeof(frmPlayerControledNPCs).GetMethod("btn_OK_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dialog, new object[] { null, EventArgs.Empty });
+			RunningServer.Click(dialog, "btn_OK_Click");
 
 			Assert.True(player.Sees("* You got control over NPC '1'"));
 			WBObject_NPC npc = (WBObject_NPC)player.Objects(typeof(WBObject_NPC))[0];
