@@ -4,6 +4,8 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Net.Sockets;
+using System.Threading;
+using System.Windows.Forms;
 using LORDELIX;
 using Xunit;
 
@@ -27,6 +29,42 @@ public class ServerTests
 
 			using (frmMain second = new frmMain())
 				Assert.Contains("Could not start TCP Server", second.txtStatus.Text);
+		}
+	}
+
+	[Fact]
+	public void WithItsWindowRunning_TheServerStillAcceptsAfterTheStatusBoxHasFilled()
+	{
+		File.Delete("server_settings.xml");
+		frmMain form = null;
+		bool shown = false;
+		Thread window = new Thread(() =>
+		{
+			form = new frmMain();
+			form.Shown += delegate { shown = true; };
+			Application.Run(form);
+		});
+		window.IsBackground = true;
+		window.Start();
+		Assert.True(RunningServer.WaitFor(() => shown));
+		try
+		{
+			for (int i = 0; i < 15; i++)
+				new RawClient().Join("Guest" + i).Dispose();
+			using (RawClient last = new RawClient())
+			{
+				last.Send(NetMsg.Version, Application.ProductVersion);
+				Assert.Equal(form._ProductVersion, last.Expect(NetMsg.Version).ReadString());
+				last.Send(NetMsg.SendNickname, "Last");
+				Assert.Equal(1, last.Expect(NetMsg.Nicklist).ReadInt32());
+			}
+		}
+		finally
+		{
+			DH_main dh = (DH_main)RunningServer.Field(form, "_DH");
+			form.BeginInvoke(new MethodInvoker(() => { dh.StopServer(); form.Close(); }));
+			window.Join(5000);
+			File.Delete("server_settings.xml");
 		}
 	}
 

@@ -65,11 +65,21 @@ namespace LORDELIX
 		}
 		public void Connect(object sender, tcp_server.TCPEventArgs e)
 		{
+			if (_main_frm.InvokeRequired)//socket threads hand their events to the window's thread
+			{
+				_main_frm.Invoke(new tcp_server.tcp_server.ConnectEventHandler(Connect), new object[] {sender, e});
+				return;
+			}
 			_main_frm.txtStatus.AppendText("Client " + e.endpoint.ToString() + " in slot " + e.socket_id + " connected.\r\n");
 			_main_frm.txtConnections.Text = _Server.currect_connections.ToString();
 		}
 		public void Disconnect(object sender, tcp_server.TCPEventArgs e)
 		{
+			if (_main_frm.InvokeRequired)
+			{
+				_main_frm.Invoke(new tcp_server.tcp_server.DisconnectEventHandler(Disconnect), new object[] {sender, e});
+				return;
+			}
 			_main_frm.txtStatus.AppendText("Client " + e.endpoint.ToString() + " in slot " + e.socket_id + " disconnected.\r\n");
 			_main_frm.txtConnections.Text = _Server.currect_connections.ToString();
 
@@ -131,6 +141,11 @@ namespace LORDELIX
 		}
 		public void Read(object sender, tcp_server.TCPEventArgs e)
 		{
+			if (_main_frm.InvokeRequired)
+			{
+				_main_frm.Invoke(new tcp_server.tcp_server.ReadEventHandler(Read), new object[] {sender, e});
+				return;
+			}
 			PreProcessMsg(e.message, e.socket_id);
 		}
 		public void PreProcessMsg(byte[] _receivedmsg, int SocketID)
