@@ -123,7 +123,7 @@ public class ClientTests
 		{
 			ann.Form.txt_chat_input.Text = "hi ann";
 			ann.Form.txt_chat_input.SelectionStart = 6;
-			ann.Handler("txt_chat_input_KeyPress", new KeyPressEventArgs('\t'));
+			PressTab(ann.Form.txt_chat_input);
 			Assert.Equal("hi Annabel", ann.Form.txt_chat_input.Text);
 
 			ChatInputWithHistory input = ann.Form.txt_chat_input;
@@ -140,6 +140,18 @@ public class ClientTests
 			Key(input, Keys.Down);
 			Assert.Equal("second", input.Text);
 		}
+	}
+
+	/// <summary>Tab as Mono's X driver hands a key in: WM_KEYDOWN, then WM_CHAR, through the message loop.</summary>
+	static void PressTab(Control control)
+	{
+		Type xplatUI = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
+		Type msg = typeof(Control).Assembly.GetType("System.Windows.Forms.Msg");
+		System.Reflection.MethodInfo post = xplatUI.GetMethod("PostMessage", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static,
+			null, new[] { typeof(IntPtr), msg, typeof(IntPtr), typeof(IntPtr) }, null);
+		post.Invoke(null, new object[] { control.Handle, Enum.ToObject(msg, 0x100), (IntPtr)Keys.Tab, IntPtr.Zero });
+		post.Invoke(null, new object[] { control.Handle, Enum.ToObject(msg, 0x102), (IntPtr)'\t', IntPtr.Zero });
+		Application.DoEvents();
 	}
 
 	static void Key(Control control, Keys key)

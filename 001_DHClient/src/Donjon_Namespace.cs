@@ -200,7 +200,8 @@ namespace DH_Client
 
         private void ApplySize()
         {
-            HostForm.Height = (Count * 25) + 85;
+            // Mono does not raise the height to the form's MinimumSize itself.
+            HostForm.Height = Math.Max((Count * 25) + 85, HostForm.MinimumSize.Height);
             // The NPC list grows with the rows only from seven rows on, and seven rows make it 219
             // high.
             if (Count >= 7)
@@ -724,6 +725,11 @@ namespace DH_Client
             {
                 CIWH.GetNewerHistory();
                 CIWH.SelectionStart = CIWH.Text.Length;
+                e.Handled = true;
+            }
+            else if (e.KeyCode == Keys.Tab)
+            {
+                // Mono's text box puts the tab in on key down; frmMain completes nicknames on KeyPress.
                 e.Handled = true;
             }
             else

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 namespace DH_Client
 {
 	/// <summary>
-	/// ? > About: the program's name and version.
+	/// ? > About: the main window's title, which holds the program's name and version.
 	/// </summary>
 	public class frmAbout : System.Windows.Forms.Form
 	{
@@ -16,7 +16,7 @@ namespace DH_Client
 			this.lbl_About = new System.Windows.Forms.Label();
 			this.lbl_About.Dock = System.Windows.Forms.DockStyle.Fill;
 			this.lbl_About.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
-			this.lbl_About.Text = "Dungeon Helper " + main._ProductVersion;
+			this.lbl_About.Text = main.Text;
 			this.ClientSize = new System.Drawing.Size(240, 80);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
 			this.MaximizeBox = false;

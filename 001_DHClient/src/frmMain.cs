@@ -2395,6 +2395,9 @@ namespace DH_Client
 				this.txt_AttribChange.SelectionStart = 0;
 				this.txt_AttribChange.SelectionLength = this.txt_AttribChange.Text.Length;
 				this.txt_AttribChange.Visible = true;
+				// Under Mono the AutoSize labels without text put the form's stacking out of order, and the
+				// board would lie above the box.
+				this.txt_AttribChange.BringToFront();
 				this.txt_AttribChange.Focus();
 			}
 		}
@@ -2408,6 +2411,7 @@ namespace DH_Client
 			this.txt_NPCNameChange.SelectionStart = 0;
 			this.txt_NPCNameChange.SelectionLength = this.txt_NPCNameChange.Text.Length;
 			this.txt_NPCNameChange.Visible = true;
+			this.txt_NPCNameChange.BringToFront();
 			this.txt_NPCNameChange.Focus();
 		}
 
