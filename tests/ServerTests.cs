@@ -321,6 +321,9 @@ public class ServerTests
 			gm.Send(NetMsg.WBObjectDelete, 1);
 			Assert.Equal(1, other.Expect(NetMsg.WBObjectDelete).ReadInt32());
 			Assert.False(server.DH._WB.WB_Objects.ContainsKey(1));
+			// changes that cross the delete on their way are dropped
+			gm.Send(NetMsg.WBObjectOffsetUpdate, 1, 30, 40);
+			gm.Send(NetMsg.WBPlayerPosUpdate, 1, 5, 6, Color.Blue.ToArgb(), 3, 1.5f, (byte)128);
 
 			gm.Send(NetMsg.WBDeleteAllObjects);
 			other.Expect(NetMsg.WBDeleteAllObjects);
@@ -359,8 +362,13 @@ public class ServerTests
 			NetMsgObj_Read info = new NetMsgObj_Read(stored.GetSendMsg(5).ReadAll());
 			info.ReadByte();
 			info.ReadInt32();
-			gm.Send(NetMsg.WBImageInfo, 5, info.ReadString(), 0, 0, 0, 0, 4, 3, false, guid);
-			Assert.Equal(5, other.Expect(NetMsg.WBImageInfo).ReadInt32());
+			string cached = info.ReadString();
+			// another program reading the cached file does not keep the server from it
+			using (new FileStream(App_Path.AppPath + "\\cache\\" + cached, FileMode.Open, FileAccess.Read, FileShare.Read))
+			{
+				gm.Send(NetMsg.WBImageInfo, 5, cached, 0, 0, 0, 0, 4, 3, false, guid);
+				Assert.Equal(5, other.Expect(NetMsg.WBImageInfo).ReadInt32());
+			}
 
 			other.Send(NetMsg.NeedImage, 5);
 			NetMsgObj_Read complete = other.Expect(NetMsg.WBImage);
@@ -411,6 +419,11 @@ public class ServerTests
 			sender.SendRaw(Slice(split, 0, 12));
 			System.Threading.Thread.Sleep(200);
 			sender.SendRaw(Slice(split, 12, split.Length - 12));
+			Assert.Equal("<Sender> one long line", other.Expect(NetMsg.Chat).ReadString());
+			// a read that ends inside the length prefix
+			sender.SendRaw(Slice(split, 0, 4));
+			System.Threading.Thread.Sleep(200);
+			sender.SendRaw(Slice(split, 4, split.Length - 4));
 			Assert.Equal("<Sender> one long line", other.Expect(NetMsg.Chat).ReadString());
 
 			byte[] first = RawClient.Frame(NetMsg.Chat, "<Sender> two");

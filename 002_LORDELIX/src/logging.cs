@@ -31,9 +31,9 @@ public class logging
 	  // get this to log a nice time since the app started
 	  Console.WriteLine(text_output, DateTime.Now, (DateTime.Now.Ticks - StartTicks), type_name, application, message);
 	  string log_file = Assembly.GetCallingAssembly().GetName().Name.ToString() + ".log";
-	  StreamWriter sw = File.AppendText(log_file);
-	  sw.WriteLine("{0}, {1}, {2}, {3}, {4}", DateTime.Now, (DateTime.Now.Ticks - StartTicks), type_name, application, message);
-	  sw.Close();
+	  lock (typeof(logging))//one writer at a time: a second one is refused the open file
+	    using (StreamWriter sw = File.AppendText(log_file))
+	      sw.WriteLine("{0}, {1}, {2}, {3}, {4}", DateTime.Now, (DateTime.Now.Ticks - StartTicks), type_name, application, message);
 	}
 
 }

@@ -295,6 +295,7 @@ namespace LORDELIX
 				case NetMsg.WBPlayerPosUpdate:
 				{
 					int index = _msg.ReadInt32();
+					if (!_WB.WB_Objects.ContainsKey(index)) break;//deleted by another client meanwhile
 					
 					((WBObject_Player)_WB.WB_Objects[index]).OffsetX = _msg.ReadInt32();
 					((WBObject_Player)_WB.WB_Objects[index]).OffsetY = _msg.ReadInt32();
@@ -309,6 +310,7 @@ namespace LORDELIX
 				case NetMsg.WBNPCPosUpdate:
 				{
 					int index = _msg.ReadInt32();
+					if (!_WB.WB_Objects.ContainsKey(index)) break;//deleted by another client meanwhile
 
 					((WBObject_NPC)_WB.WB_Objects[index]).OffsetX = _msg.ReadInt32();
 					((WBObject_NPC)_WB.WB_Objects[index]).OffsetY = _msg.ReadInt32();
@@ -323,6 +325,7 @@ namespace LORDELIX
 				case NetMsg.WBPlayerModeUpdate:
 				{
 					int index = _msg.ReadInt32();
+					if (!_WB.WB_Objects.ContainsKey(index)) break;
 					((WBObject_Player)_WB.WB_Objects[index]).position = _msg.ReadByte();
 
 					SendDataToAllEcxept(_msg.ReadAll(), socketID);
@@ -331,6 +334,7 @@ namespace LORDELIX
 				case NetMsg.SendNPCNameChange:
 				{
 					int index = _msg.ReadInt32();
+					if (!_WB.WB_Objects.ContainsKey(index)) break;
 					((WBObject_NPC)_WB.WB_Objects[index]).Name = _msg.ReadString();
 
 					SendDataToAllEcxept(_msg.ReadAll(), socketID);
@@ -339,6 +343,7 @@ namespace LORDELIX
 				case NetMsg.WBNPCModeUpdate:
 				{
 					int index = _msg.ReadInt32();
+					if (!_WB.WB_Objects.ContainsKey(index)) break;
 					((WBObject_NPC)_WB.WB_Objects[index]).position = _msg.ReadByte();
 
 					SendDataToAllEcxept(_msg.ReadAll(), socketID);
@@ -347,6 +352,7 @@ namespace LORDELIX
 				case NetMsg.WBObjectOffsetUpdate:
 				{
 					int index = _msg.ReadInt32();
+					if (!_WB.WB_Objects.ContainsKey(index)) break;
 					((WBObject)_WB.WB_Objects[index]).OffsetX = _msg.ReadInt32();
 					((WBObject)_WB.WB_Objects[index]).OffsetY = _msg.ReadInt32();
 					SendDataToAllEcxept(_msg.ReadAll(), socketID);
@@ -445,7 +451,7 @@ namespace LORDELIX
 				case NetMsg.WBImageInfo:
 				{
 					int index = _msg.ReadInt32();
-					string path = _msg.ReadString();
+					string path = Path.GetFileName(_msg.ReadString());//a bare name, kept inside the cache folder
 					if (File.Exists(App_Path.AppPath + "\\cache\\" + path))
 					{
 						WBObject_Image wbobj = new WBObject_Image(_msg, App_Path.AppPath + "\\cache\\" + path);
@@ -465,6 +471,7 @@ namespace LORDELIX
 				case NetMsg.NeedImage:
 				{
 					int index = _msg.ReadInt32();
+					if (!_WB.WB_Objects.ContainsKey(index)) break;
 					SendData(((WBObject_Image)_WB.WB_Objects[index]).GetSendMsgComplete(index).ReadAll(), socketID);
 					break;
 				}
@@ -564,13 +571,16 @@ namespace LORDELIX
 				}
 				case NetMsg.InitiativeBoxUpdate:
 				{
-					((WBObject_AttributeBox)_WB.WB_Objects[_msg.ReadInt32()]).SetAttributeValue(_msg.ReadString(), _msg.ReadString());
+					WBObject_AttributeBox box = (WBObject_AttributeBox)_WB.WB_Objects[_msg.ReadInt32()];
+					if (box == null) break;
+					box.SetAttributeValue(_msg.ReadString(), _msg.ReadString());
 					SendDataToAllEcxept(_msg.ReadAll(), socketID);
 					break;
 				}
 				case NetMsg.SendImageResize:
 				{
 					int index = _msg.ReadInt32();
+					if (!_WB.WB_Objects.ContainsKey(index)) break;
 					((WBObject_Image)_WB.WB_Objects[index]).width = _msg.ReadInt32();
 					((WBObject_Image)_WB.WB_Objects[index]).height = _msg.ReadInt32();
 					SendDataToAllEcxept(_msg.ReadAll(), socketID);

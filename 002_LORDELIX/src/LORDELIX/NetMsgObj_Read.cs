@@ -16,7 +16,11 @@ namespace LORDELIX
             _ms = new MemoryStream(_byte,false);
             _br = new BinaryReader(_ms);
             //THIS IS WHERE THE MEAT IS!
-            
+            if (_byte.Length < 8)//the length itself is still on its way
+            {
+                NotComplete = true;
+                return;
+            }
             long lastlength = _br.ReadInt64();
             if (_byte.Length != lastlength)
             {

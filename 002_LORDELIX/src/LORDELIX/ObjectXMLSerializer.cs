@@ -243,11 +243,11 @@ namespace LORDELIX
 
 				if (isolatedStorageFolder == null)
 				{
-					FileStream = new FileStream(XMLFilePathName, FileMode.OpenOrCreate);
+					FileStream = new FileStream(XMLFilePathName, FileMode.Create);
 				}
 				else
 				{
-					FileStream = new IsolatedStorageFileStream(XMLFilePathName, FileMode.OpenOrCreate, isolatedStorageFolder);
+					FileStream = new IsolatedStorageFileStream(XMLFilePathName, FileMode.Create, isolatedStorageFolder);
 				}
 				// Throws SerializationException unless the object's type is marked Serializable.
 				BinaryFormatter.Serialize(FileStream, ObjectToSave);

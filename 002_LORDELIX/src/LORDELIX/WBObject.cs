@@ -114,7 +114,7 @@ namespace LORDELIX
                     {
                         _OffsetY = 1050 - _Top - 10;
                     }
-                    else if ((_Bottom + value) < 0)
+                    else if ((_Bottom + value - 10) < 0)
                     {
                         _OffsetY = 10 - _Bottom;
                     }
@@ -170,7 +170,12 @@ namespace LORDELIX
                 temp = temp + NPCEntry.Name + ": " + NPCEntry.Value + "\n";
             }
 
-            SizeF StringSize = tempgrp.MeasureString(temp, new Font(FontFamily.GenericSansSerif, 8));
+            Font font = new Font(FontFamily.GenericSansSerif, 8);
+            SizeF StringSize = tempgrp.MeasureString(temp, font);
+            font.Dispose();
+            tempgrp.Dispose();
+            l.Dispose();
+            pb.Dispose();
 
             _Bottom = _Y + (int)StringSize.Height + 3;
             _Right = _X + (int)StringSize.Width + 3;

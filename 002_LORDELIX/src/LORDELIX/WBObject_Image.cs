@@ -34,7 +34,7 @@ namespace LORDELIX
 			_Y = y;
 
 			ImgFormatGuid = _ImgFormat.Guid.ToByteArray();
-            FileStream fs = new FileStream(Filename, FileMode.Open);
+            FileStream fs = new FileStream(Filename, FileMode.Open, FileAccess.Read);
             byte[] bytes = ReadAllData(fs);
             BildDatei = CompressMemorystream(new MemoryStream(bytes));
 
@@ -72,7 +72,7 @@ namespace LORDELIX
 
 		public WBObject_Image(NetMsgObj_Read _msg, string filename)  //Schritt 3
 		{
-			FileStream fs = new FileStream(filename, FileMode.Open);
+			FileStream fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
 			byte[] bytes = ReadAllData(fs);
 			BildDatei = CompressMemorystream(new MemoryStream(bytes));
 

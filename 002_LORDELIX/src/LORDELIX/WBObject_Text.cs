@@ -61,6 +61,7 @@ namespace LORDELIX
 		{
 			Font _tmpfont = new Font(FontFamily.GenericSansSerif, 8);
 			SizeF textsize = _g.MeasureString(text, _tmpfont);
+			_tmpfont.Dispose();
 			this._Top = this._Y;
 			this._Left = this._X;
 			this._Right = this._X + (int)textsize.Width;

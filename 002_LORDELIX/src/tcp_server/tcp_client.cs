@@ -119,15 +119,15 @@ namespace tcp_server
 			TCPEventArgs tcpe = new TCPEventArgs(null,mintID,mRemoteEndPoint);
 			try
 			{
+				mintID = -1;
 				if(msockClient.Connected)
 				{
-					mintID = -1;
 					//MSDN Website recommended way to close a socket
 					msockClient.Shutdown(SocketShutdown.Both);
 					Thread.Sleep(10);
-					msockClient.Close();
-					msockClient = null;
 				}
+				msockClient.Close();
+				msockClient = null;
 			}
 			catch(Exception e)
 			{
@@ -187,6 +187,7 @@ namespace tcp_server
 
 					if(BeginRead != null)
 						BeginRead(this, new TCPEventArgs(mstrMessage,mintID,sock.RemoteEndPoint));
+					mstrMessage = new byte[0];
 					if(sock.Connected == true)
 						sock.BeginReceive(mbytBuffer, 0, mbytBuffer.Length, SocketFlags.None, new AsyncCallback(this.BeginReceive), sock);
 				}
@@ -194,7 +195,6 @@ namespace tcp_server
 				{
 					DisconnectSocket();
 				}
-				mstrMessage = new byte[0];
 			}
 			catch(SocketException se)
 			{
@@ -205,6 +205,11 @@ namespace tcp_server
                     log.error(this.GetType().ToString(), "BeginReceive(IAsyncResult) "+x.ToString()+":", se);
                     DisconnectSocket();
 				}
+			}
+			catch(Exception e)//a handler's error, or the socket closed meanwhile: no exception may leave the callback
+			{
+				log.error(this.GetType().ToString(), "BeginReceive(IAsyncResult) "+x.ToString()+":", e);
+				DisconnectSocket();
 			}
 		}
 	}

@@ -63,7 +63,7 @@ namespace tcp_server
 			set
 			{
 				mintBuffer = value;
-				if(mintMaxConn < 1) mintMaxConn = 1;
+				if(mintBuffer < 1) mintBuffer = 1;
 			}
 		}
 
@@ -129,7 +129,7 @@ namespace tcp_server
 		{
             try
             {
-                if (socket_id < mintMaxConn)
+                if (socket_id < clients.Length)
 				{
 					if(clients[socket_id] != null)
 					{
@@ -150,7 +150,7 @@ namespace tcp_server
 
         public void Disconnect()
 		{
-			for(int x=0; x < mintMaxConn; x++)
+			for(int x=0; x < clients.Length; x++)
 			{
 				Disconnect(x);
 			}
@@ -231,16 +231,19 @@ namespace tcp_server
             //if were here then it's ok to continue 
             try
             {
-                for (int x = 0; x < mintMaxConn; x++)
+                for (int x = 0; x < clients.Length; x++)
                 {
                     //Search for an open array index for the user
                     if (clients[x] == null)
                     {
                         // EndAccept throws once stop() has closed the listener, so it comes before the count.
-                        clients[x] = new tcp_client(list.EndAccept(ar), x);
-                        mintConnections++;	  
-                        //x is our index                      
-                        mintConnectionIDs.Add(x);
+                        lock (this)//leaving clients and senders take the same lock
+                        {
+                            clients[x] = new tcp_client(list.EndAccept(ar), x);
+                            mintConnections++;
+                            //x is our index
+                            mintConnectionIDs.Add(x);
+                        }
 
                         clients[x].BeginRead += new tcp_client.ReadEventHandler(ReadSocket);
                         clients[x].BeginDisconnect += new tcp_client.DisconnectEventHandler(DisconnectSocket);
@@ -254,7 +257,7 @@ namespace tcp_server
                     }
                     else
                     {
-                        if (x == mintMaxConn - 1)
+                        if (x == clients.Length - 1)
                         {
                             Socket temp = list.EndAccept(ar);
                             disconnect_socket(temp);
@@ -290,10 +293,13 @@ namespace tcp_server
 
         private void DisconnectSocket(object sender, TCPEventArgs e)
         {
-            clients[e.socket_id] = null;
-            mintConnections--;
+            lock (this)
+            {
+                clients[e.socket_id] = null;
+                mintConnections--;
 
-            mintConnectionIDs.Remove(e.socket_id);
+                mintConnectionIDs.Remove(e.socket_id);
+            }
 
             if (BeginDisconnect != null)
             {
