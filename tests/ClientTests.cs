@@ -103,6 +103,11 @@ public class ClientTests
 			Assert.True(bob.Sees("*whipser to Ann*: psst"));
 			ann.Type("/help");
 			Assert.True(ann.Sees("The following commands are available:"));
+			// a line longer than the log keeps is let go when the next one comes
+			bob.Type(new string('x', 20001));
+			Assert.True(ann.Sees(new string('x', 20001)));
+			bob.Type("after");
+			Assert.True(ann.Sees("<Bob> after"));
 
 			using (RunningClient twin = new RunningClient("Ann").Connect())
 			{
@@ -231,6 +236,13 @@ public class ClientTests
 				Assert.True(RunningServer.WaitFor(() => client.DH._Client.CacheByteBuffer.Length == 12));
 				stream.Write(split, 12, split.Length - 12);
 				Assert.True(client.Sees("one split line"));
+				// a read that ends inside the length prefix
+				split = ChatFrame("split in its length");
+				stream.Write(split, 0, 4);
+				stream.Flush();
+				Assert.True(RunningServer.WaitFor(() => client.DH._Client.CacheByteBuffer.Length == 4));
+				stream.Write(split, 4, split.Length - 4);
+				Assert.True(client.Sees("split in its length"));
 
 				byte[] first = ChatFrame("two");
 				byte[] second = ChatFrame("three");

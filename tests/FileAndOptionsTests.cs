@@ -35,6 +35,9 @@ public class FileAndOptionsTests
 
 			gm.Form.SaveWB(path);
 			Assert.Equal(before.OrderBy(k => k), gm.WB.WB_Objects_Indices.ToArray().OrderBy(k => k));
+			// a write that fails puts them back too
+			Assert.ThrowsAny<IOException>(() => gm.Form.SaveWB(Path.Combine(path + ".missing", "saved.wbf")));
+			Assert.Equal(before.OrderBy(k => k), gm.WB.WB_Objects_Indices.ToArray().OrderBy(k => k));
 
 			gm.Form.LoadWB(path);
 			string[] loaded = { "WBObject_AttributeBox", "WBObject_Line", "WBObject_NPC" };
@@ -113,6 +116,14 @@ public class FileAndOptionsTests
 			Settings saved = (Settings)new ObjectXMLSerializer().Load(new Settings(), "settings.xml");
 			Assert.Equal(new object[] { "Zed", false, true, false, 1.5, "m" },
 				new object[] { saved.Nickname, saved.DrawGrid, saved.AdjustNPCtoGrid, saved.AutoSaveWB, saved.Distance, saved.DistanceString });
+
+			// a saved language whose file is gone leaves no language picked; OK still applies the rest
+			gm.Form._Settings.Language = "Klingon";
+			options = new Options(gm.Form);
+			options.Show();
+			Set(options, "chk_DrawGrid", c => ((CheckBox)c).Checked = true);
+			RunningServer.Click(options, "btn_OK_Click");
+			Assert.True(gm.Form.trckbar_GridSpacing.Visible);
 		}
 	}
 

@@ -200,17 +200,23 @@ public class WhiteboardTests
 			gm.Tool(9);
 			gm.Click(MouseButtons.Left, 100, 100);
 			Assert.True(RunningServer.WaitFor(() => player.WB.WB_Objects.Count == 1));
+			// a second NPC renamed like the first one is listed too
+			gm.Click(MouseButtons.Left, 200, 100);
+			((WBObject_NPC)gm.WB.WB_Objects[gm.WB.WB_Objects_Indices[1]]).Name = "1";
+			Assert.True(RunningServer.WaitFor(() => player.WB.WB_Objects.Count == 2));
 
 			frmPlayerControledNPCs dialog = new frmPlayerControledNPCs(gm.Form);
 			dialog.Show();
+			Assert.Equal(2, dialog.PCNPCS.Count);
 			foreach (GUI_PlayerControlledNPCs_Store row in dialog.PCNPCS.Values)
 				((ComboBox)typeof(GUI_PlayerControlledNPCs_Store).GetField("cmb", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(row)).Text = "Pia";
+			Assert.Equal("Pia", dialog.PCNPCS[gm.WB.WB_Objects_Indices[0].ToString()]);
 			RunningServer.Click(dialog, "btn_OK_Click");
 
 			Assert.True(player.Sees("* You got control over NPC '1'"));
-			WBObject_NPC npc = (WBObject_NPC)player.Objects(typeof(WBObject_NPC))[0];
-			Assert.Equal(player.Form.MyPlayerID, npc.ControledByPlayerID);
-			Assert.Equal(player.WB.WB_Objects_Indices[0], player.WB.ActivePlayerControledNPC);
+			foreach (WBObject_NPC npc in player.Objects(typeof(WBObject_NPC)))
+				Assert.Equal(player.Form.MyPlayerID, npc.ControledByPlayerID);
+			Assert.Contains((object)player.WB.ActivePlayerControledNPC, player.WB.WB_Objects_Indices.ToArray());
 		}
 	}
 

@@ -256,7 +256,7 @@ namespace DH_Client
             ImgFormatGuid = _ImgFormat.Guid.ToByteArray();
            
            
-            FileStream BildFile = new FileStream (Filename, FileMode.Open);
+            FileStream BildFile = new FileStream (Filename, FileMode.Open, FileAccess.Read);
             // Immer bis zur Länge des gesamten Bildes lesen... 
             byte[] PictureDataArray = ReadAllData(BildFile);
            
@@ -299,7 +299,7 @@ namespace DH_Client
 
         public WBObject_Image(NetMsgObj_Read _msg, string filename) {
             
-            FileStream BildFile = new FileStream(filename, FileMode.Open);
+            FileStream BildFile = new FileStream(filename, FileMode.Open, FileAccess.Read);
             // Immer bis zur Länge des gesamten Bildes lesen... 
             byte[] PictureDataArray = ReadAllData(BildFile);
 
@@ -775,7 +775,8 @@ namespace DH_Client
             int _OffY = 0; 
             int HalbObjektSize = 0;
             Graphics _g = _WB._DH_Client._main_frm.pictureBox1.CreateGraphics();
-            SizeF StringSize = _g.MeasureString(Name, new Font(FontFamily.GenericSansSerif, 8f));
+            SizeF StringSize;
+            using (Font _f = new Font(FontFamily.GenericSansSerif, 8f)) StringSize = _g.MeasureString(Name, _f);
             _g.Dispose();
             if (_WB._DH_Client._main_frm._Settings.AdjustNPCtoGrid)
             {
@@ -895,7 +896,8 @@ namespace DH_Client
         public void CalculateBorders(System.Drawing.Graphics _g , frmMain main ) {
             pen = null;
             brush = null;
-            SizeF StringSize = _g.MeasureString(Name, new Font(FontFamily.GenericSansSerif, 8f));
+            SizeF StringSize;
+            using (Font _f = new Font(FontFamily.GenericSansSerif, 8f)) StringSize = _g.MeasureString(Name, _f);
             int oy = 2;
             int HalbObjektSize = 0;
             if (main._Settings.AdjustNPCtoGrid)
@@ -1036,7 +1038,8 @@ namespace DH_Client
 
             this.Name = Name;
 
-            SizeF StringSize = _g.MeasureString(Name, new Font(FontFamily.GenericSansSerif, 8f));
+            SizeF StringSize;
+            using (Font _f = new Font(FontFamily.GenericSansSerif, 8f)) StringSize = _g.MeasureString(Name, _f);
             
             int oy = 2;
             int HalbObjektSize = 0;
@@ -1236,7 +1239,8 @@ namespace DH_Client
         /// Berechnung der Auswahlgrenzen. 
         /// </summary>
         public void CalculateBorders(System.Drawing.Graphics _g) {
-            SizeF StringSize = _g.MeasureString(text, new Font(FontFamily.GenericSansSerif, 8f));
+            SizeF StringSize;
+            using (Font _f = new Font(FontFamily.GenericSansSerif, 8f)) StringSize = _g.MeasureString(text, _f);
             _Top = _Y;
             _Left = _X;
             _Right = _X + (Int32)StringSize.Width;

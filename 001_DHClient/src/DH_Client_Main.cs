@@ -563,7 +563,7 @@ namespace DH_Client
 					{
 						int _ikey = _msg.ReadInt32();
 						
-						string _temp_pathfile = _msg.ReadString();
+						string _temp_pathfile = Path.GetFileName(_msg.ReadString());//a bare name, kept inside the cache folder
 
 						if(File.Exists(App_Path.AppPath+"\\cache\\"+_temp_pathfile))
 						{
@@ -856,7 +856,7 @@ namespace DH_Client
 							{
 								_msg = new NetMsgObj_Send();
 								_msg.Write((byte)NetMsg.ChatWhisper);
-								string the_text = temptext.Replace(tempnick+" ","");
+								string the_text = temptext.Substring(tempnick.Length + 1);
 								the_text = the_text.Trim();
 								_msg.Write(_main_frm.MyNickname);
 								_msg.Write(the_text);
@@ -999,7 +999,7 @@ namespace DH_Client
 	
 		public void AddChatMsg(string text)
 		{
-			while(_main_frm.txt_chat_log.Text.Length > 20000)
+			while(_main_frm.txt_chat_log.Text.Length > 20000 && _main_frm.txt_chat_log.Text.IndexOf("\n") >= 0)//a last line alone stays
 			{
 				_main_frm.txt_chat_log.Text = _main_frm.txt_chat_log.Text.Substring(_main_frm.txt_chat_log.Text.IndexOf("\n") + 1);
 			}

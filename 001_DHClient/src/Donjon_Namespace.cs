@@ -317,9 +317,10 @@ namespace DH_Client
             get
             {
                 System.Collections.Hashtable tmpcol = (System.Collections.Hashtable)Clone();
-                // A key with no entry yields null, and reading PlayerName then throws
+                // The entries are keyed by the NPC's board index as an int, so the text is read as
+                // one. A key with no entry yields null, and reading PlayerName then throws
                 // NullReferenceException.
-                return ((GUI_PlayerControlledNPCs_Store)tmpcol[index]).PlayerName;
+                return ((GUI_PlayerControlledNPCs_Store)tmpcol[int.Parse(index)]).PlayerName;
             }
         }
 
@@ -570,8 +571,13 @@ namespace DH_Client
             _ms = new System.IO.MemoryStream(_byte, false);
             _br = new System.IO.BinaryReader(_ms);
             // The first 8 bytes hold the total length written by NetMsgObj_Send.ReadAll. An array
-            // shorter than 8 bytes makes ReadInt64 throw EndOfStreamException. Later reads start
-            // right after this prefix.
+            // shorter than 8 bytes is NotComplete: the rest of the length is still on its way.
+            // Later reads start right after this prefix.
+            if (_byte.Length < 8)
+            {
+                NotComplete = true;
+                return;
+            }
             long l = _br.ReadInt64();
             // NotComplete is set for any mismatch, so a TooLong message is also NotComplete. With
             // a prefix of 20, a 15-byte array sets only NotComplete and a 30-byte array sets both.
@@ -744,7 +750,7 @@ namespace DH_Client
 
                 // KeyPress fires before the character reaches Text, so the line is rebuilt here.
                 // Backspace (char 8) drops the last character, and any other key is appended.
-                if (e.KeyChar == 8 && CIWH.Text.Length > 0) CIWH._lastline = CIWH.Text.Substring(0, CIWH.Text.Length - 1);
+                if (e.KeyChar == 8) CIWH._lastline = CIWH.Text.Length > 0 ? CIWH.Text.Substring(0, CIWH.Text.Length - 1) : "";
                 else
                 {
                     CIWH._lastline = CIWH.Text + e.KeyChar;

@@ -59,8 +59,8 @@ namespace DH_Client {
 					}
 				}
 
-				// If no file matches the saved language, no item is selected and btn_OK_Click will
-				// throw on SelectedItem.
+				// If no file matches the saved language, no item is selected and btn_OK_Click keeps
+				// the language as it is.
 				cb_language.SelectedItem = _main._Settings.Language;
 				lbl_Language.Text = main._L._LS.Read("lbl_language");
 				lbl_Nickname.Text = main._L._LS.Read("lbl_Nickname");
@@ -284,7 +284,8 @@ namespace DH_Client {
 			// Strips the "(GM)" marker so a player cannot enter it as part of the nickname.
 			txt_Nickname.Text = txt_Nickname.Text.Replace("(GM)", "");
 			_main.ChangeNickName(txt_Nickname.Text);
-			_main.ChangeLanguage(cb_language.SelectedItem.ToString());
+			if (cb_language.SelectedItem != null)
+				_main.ChangeLanguage(cb_language.SelectedItem.ToString());
 			_main._Settings.DrawGrid = chk_DrawGrid.Checked;
 			_main._Settings.AdjustNPCtoGrid = chk_adjustNPCtoGrid.Checked;
 			_main._Settings.AutoSaveWB = chk_AutoSaveWB.Checked;
@@ -319,7 +320,8 @@ namespace DH_Client {
 			_main._Settings.DistanceString = cmb_DistanceString.Text;
 			// Repaints at once so the grid and distance settings take effect before the dialog
 			// closes.
-			_main._WB.DoPaint(_main.pictureBox1.CreateGraphics());
+			using (Graphics g = _main.pictureBox1.CreateGraphics())
+				_main._WB.DoPaint(g);
 
 			// Settings are saved before the adjust-to-grid value is sent on.
 			_main.SaveSettings();

@@ -103,7 +103,7 @@ namespace DH_Client
                 {
                     _OffsetY = 1050 - _Top - 10;
                 }
-                else if ((_Bottom + value) < 0)
+                else if ((_Bottom + value - 10) < 0)
                 {
                     _OffsetY = 10 - _Bottom;
                 }
@@ -190,7 +190,9 @@ namespace DH_Client
         public override void CalculateBorders()
         {
             Graphics _g = main._main_frm.pictureBox1.CreateGraphics();
-            SizeF StringSize = _g.MeasureString(GetString(), new Font(FontFamily.GenericSansSerif, 8f));
+            Font font = new Font(FontFamily.GenericSansSerif, 8f);
+            SizeF StringSize = _g.MeasureString(GetString(), font);
+            font.Dispose();
             _g.Dispose();
             _Left = _X - 3;
             _Top = _Y - 3;

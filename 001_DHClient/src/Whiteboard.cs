@@ -194,7 +194,8 @@ namespace DH_Client
 
 		public bool DoPaint()
 		{
-			return DoPaint(_DH_Client._main_frm.pictureBox1.CreateGraphics());
+			using (Graphics g = _DH_Client._main_frm.pictureBox1.CreateGraphics())
+				return DoPaint(g);
 		}
 		/// <summary>
 		/// Returns false only when the paint was deferred by the throttle. Errors are logged and
@@ -220,6 +221,7 @@ namespace DH_Client
 						PaintTimer = new System.Timers.Timer(30);
 						PaintTimer.Elapsed += new System.Timers.ElapsedEventHandler(PaintTimer_Elapsed);
 						PaintTimer.AutoReset = false;
+						PaintTimer.SynchronizingObject = _DH_Client._main_frm;//paints on the window's thread, as its changes are made
 						PaintTimer.Start();
 						return false;
 					}
@@ -313,11 +315,10 @@ namespace DH_Client
 		{
 			PaintTimer.Stop();
 			PaintTimer.Dispose();
-			this.DoPaint ();
-			// PaintTimer stays non-null while the deferred DoPaint runs. A throttled call inside
-			// it therefore returns instead of starting a second timer, and only then does the slot
-			// reopen.
+			// The slot reopens before the deferred DoPaint runs, so a request that comes while it
+			// paints, or one that throttles it, gets a timer of its own and is shown.
 			PaintTimer = null;
+			this.DoPaint ();
 		}
 		public void DoPaintTempObj(Graphics __G,object _temp)
 		{
@@ -334,6 +335,7 @@ namespace DH_Client
 				PaintTimerTemp.o = _temp;
 				PaintTimerTemp.Elapsed += new System.Timers.ElapsedEventHandler(PaintTimerTemp_Elapsed);
 				PaintTimerTemp.AutoReset = false;
+				PaintTimerTemp.SynchronizingObject = _DH_Client._main_frm;
 				PaintTimerTemp.Start();
 				return;
 			}
@@ -845,6 +847,7 @@ namespace DH_Client
 					}
 				}
 			}
+			font.Dispose();
 		}
 		#endregion
 		#region Sonstige Funktionen
@@ -1420,8 +1423,8 @@ namespace DH_Client
 		}//Rechtseck aus Objekten und Auswahlrechteck zeichnen
 		#endregion
 		/// <summary>
-		/// Saves the last painted off-screen bitmap, chosen by file name ending. Any name that does
-		/// not end in jpg or gif is written as a bitmap.
+		/// Saves the last painted off-screen bitmap, chosen by file name ending in any case. Any
+		/// name that does not end in jpg, jpeg or gif is written as a bitmap.
 		/// </summary>
 		public void ExportWB()
 		{
@@ -1433,9 +1436,9 @@ namespace DH_Client
 				if(sfd.ShowDialog() == DialogResult.OK)
 				{
 					string dummy = sfd.FileName;
-					if(dummy.EndsWith("jpg"))
+					if(dummy.ToLower().EndsWith("jpg") || dummy.ToLower().EndsWith("jpeg"))
 						offScreenBmp.Save(dummy,System.Drawing.Imaging.ImageFormat.Jpeg);
-					else if(dummy.EndsWith("gif"))
+					else if(dummy.ToLower().EndsWith("gif"))
 						offScreenBmp.Save(dummy,System.Drawing.Imaging.ImageFormat.Gif);
 					else if(dummy.EndsWith("bmp"))
 						offScreenBmp.Save(dummy,System.Drawing.Imaging.ImageFormat.Bmp);

@@ -1934,12 +1934,18 @@ namespace DH_Client
 					}
 					
 				}
+				try
+				{
 					ObjectXMLSerializer _bserial = new ObjectXMLSerializer();
 					_bserial.Save(_WB, filename, SerializedFormatType.Binary);
-				foreach (int _key in _pchars.Keys)
+				}
+				finally//put back when the write fails too
 				{
-					_WB.WB_Objects.Add(_key, _pchars[_key]);
-					_WB.WB_Objects_Indices.Add(_key);
+					foreach (int _key in _pchars.Keys)
+					{
+						_WB.WB_Objects.Add(_key, _pchars[_key]);
+						_WB.WB_Objects_Indices.Add(_key);
+					}
 				}
 
 
@@ -2470,7 +2476,7 @@ namespace DH_Client
         {
             pictbox_DrawWidth.Invalidate();
 
-            if (_DH_Client.IsConnected && _WB.Paint_Mode == 10 && _DH_Client.MyPlayerIndex() > 0)
+            if (_DH_Client.IsConnected && _WB.Paint_Mode == 10 && _DH_Client.MyPlayerIndex() >= 0)
             {
                 ((WBObject_Player)_WB.WB_Objects[_DH_Client.MyPlayerIndex()]).drawwidth = 7 - scrl_Drawwidth.Value;
                 SendPlayerPosUpdate();
@@ -2538,7 +2544,7 @@ namespace DH_Client
             {
                 this.cmb_Opacity.Text = "100%";
             }
-			if (_DH_Client.IsConnected && _WB.Paint_Mode == 10 && _DH_Client.MyPlayerIndex() > 0)
+			if (_DH_Client.IsConnected && _WB.Paint_Mode == 10 && _DH_Client.MyPlayerIndex() >= 0)
 			{
 				((WBObject_Player)_WB.WB_Objects[_DH_Client.MyPlayerIndex()]).opacity = GetOpacity();
 				SendPlayerPosUpdate();
@@ -2560,7 +2566,7 @@ namespace DH_Client
 
         public byte GetOpacity()
         {
-            return (byte)(2.55 * int.Parse(cmb_Opacity.Text.Replace("%", "")));
+            return (byte)(2.55 * Math.Min(100, int.Parse(cmb_Opacity.Text.Replace("%", ""))));//above 100% is opaque
         }
 
         private void frmMain_Move(object sender, EventArgs e)

@@ -227,6 +227,7 @@ namespace DH_Client
 		private void btn_AddAttribute_Click(object sender, System.EventArgs e)
 		{
 			txt_AddAttribute.Text = txt_AddAttribute.Text.Trim();
+			if (txt_AddAttribute.Text == "") return;
 			foreach (string s in NPCIA.Keys)
 			{
 				// An attribute name that already exists is dropped silently and the box is
@@ -308,9 +309,10 @@ namespace DH_Client
 
 		public void UpdateNPCList()
 		{
-			// A refresh rebuilds the list and drops the selection, so while the dialog has focus
-			// it only enables the Refresh button and leaves the rebuild to the user.
-			if (!this.Focused)
+			// A refresh rebuilds the list and drops the selection, so while the dialog or one of
+			// its controls has focus it only enables the Refresh button and leaves the rebuild to
+			// the user.
+			if (!this.ContainsFocus)
 			{
 				btn_RefreshNPCs_Click(btn_RefreshNPCs, new EventArgs());
 				return;
@@ -365,9 +367,8 @@ namespace DH_Client
 							}
 						}
 					}
-					// With no selected rows still on the board, the marker value "_NOINIT_" itself
-					// is written here.
-					NPCIA[AttributeName].Value = AttributeValue;
+					// With no selected rows still on the board, there is no value to show.
+					NPCIA[AttributeName].Value = AttributeValue == "_NOINIT_" ? "" : AttributeValue;
 					if (NoOfVisibles == 0)
 					{
 						NPCIA[AttributeName].Use = false;

@@ -129,9 +129,9 @@ namespace DH_Client
             {
                 if (main._WB.WB_Objects[_index].GetType() == typeof(WBObject_NPC))
                 {
-                    // NPCs are keyed by name here, so two NPCs with the same name make Add throw.
-                    // Players are left out because the test is on the exact type.
-                    NPCsNamesWithIndex.Add(((WBObject_NPC)main._WB.WB_Objects[_index]).Name, _index);
+                    // NPCs are keyed by board index, so two NPCs may share a name. Players are left
+                    // out because the test is on the exact type.
+                    NPCsNamesWithIndex.Add(_index, ((WBObject_NPC)main._WB.WB_Objects[_index]).Name);
                     if (PlayersReverse.ContainsKey(((WBObject_NPC)main._WB.WB_Objects[_index]).ControledByPlayerID))
                     {
                         // An ID that matches no connected user is shown as "---".
@@ -144,11 +144,15 @@ namespace DH_Client
                 }
             }
 
-            ArrayList NPCNames = new ArrayList(NPCsNamesWithIndex.Keys);
-            NPCNames.Sort();
-            foreach (string NPCName in NPCNames)
+            // listed by name: the indices are sorted along with their names
+            string[] NPCNames = new string[NPCsNamesWithIndex.Count];
+            int[] NPCIndices = new int[NPCsNamesWithIndex.Count];
+            NPCsNamesWithIndex.Values.CopyTo(NPCNames, 0);
+            NPCsNamesWithIndex.Keys.CopyTo(NPCIndices, 0);
+            Array.Sort(NPCNames, NPCIndices);
+            for (int i = 0; i < NPCNames.Length; i++)
             {
-                PCNPCS.AddNewNPC(NPCName, (int)NPCsNamesWithIndex[NPCName], NPCsWithPlayerControledIndex[(int)NPCsNamesWithIndex[NPCName]].ToString());
+                PCNPCS.AddNewNPC(NPCNames[i], NPCIndices[i], NPCsWithPlayerControledIndex[NPCIndices[i]].ToString());
             }
             PCNPCS.ApplySize();
 

@@ -42,12 +42,12 @@ public class logging
 		// assembly go to a different log file.
 		string exeName = System.Reflection.Assembly.GetCallingAssembly().GetName().Name.ToString();
 		// The file is opened and closed on every call, so each line is on disk right away at the
-		// cost of one open per message.
-		StreamWriter log = File.AppendText(exeName+ ".log");
-		log.WriteLine(string.Format(
-			"{0}, {1}, {2}, {3}, {4}",
-			DateTime.Now, DateTime.Now.Ticks - StartTicks, type_name, application, message));
-		log.Close();
+		// cost of one open per message; one thread at a time, as a second writer is refused it.
+		lock (typeof(logging))
+			using (StreamWriter log = File.AppendText(exeName+ ".log"))
+				log.WriteLine(string.Format(
+					"{0}, {1}, {2}, {3}, {4}",
+					DateTime.Now, DateTime.Now.Ticks - StartTicks, type_name, application, message));
         
     }
 }
