@@ -61,6 +61,18 @@ public class AttributeBoxTests
 			Assert.Equal(new object[] { "AC" }, gm.Form._Settings.NPCInfoAttributeNames.ToArray());
 			Assert.Null(npc.AttributeBox.GetAttributeEntry("HP"));
 
+			// a token that comes in while the user works in the dialog's list leaves the list alone
+			using (RawClient lou = new RawClient().Join("Lou"))
+			{
+				// as a click in the list gives it focus
+				typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetMethod("SetFocus", BindingFlags.NonPublic | BindingFlags.Static)
+					.Invoke(null, new object[] { info.lst_NPCs.Handle });
+				lou.Send(LORDELIX.NetMsg.WBPlayer, 3, 0, 2, 0, 0, 500, 300, lou.Id, (byte)0, 0f, (byte)255);
+				Assert.True(RunningServer.WaitFor(() => gm.Objects(typeof(WBObject_Player)).Count == 2));
+				Assert.Equal(2, info.lst_NPCs.Items.Count);
+			}
+			Assert.True(RunningServer.WaitFor(() => gm.Objects(typeof(WBObject_Player)).Count == 1));
+
 			PlaceNPC(gm, 200, 100);
 			RunningServer.Click(info, "btn_RefreshNPCs_Click");
 			Assert.Equal(3, info.lst_NPCs.Items.Count);
