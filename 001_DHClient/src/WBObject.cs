@@ -190,9 +190,8 @@ namespace DH_Client
         public override void CalculateBorders()
         {
             Graphics _g = main._main_frm.pictureBox1.CreateGraphics();
-            Font font = new Font(FontFamily.GenericSansSerif, 8f);
-            SizeF StringSize = _g.MeasureString(GetString(), font);
-            font.Dispose();
+            SizeF StringSize;
+            using (Font _f = new Font(FontFamily.GenericSansSerif, 8f)) StringSize = _g.MeasureString(GetString(), _f);
             _g.Dispose();
             _Left = _X - 3;
             _Top = _Y - 3;
