@@ -39,7 +39,7 @@ namespace DH_Client
 		[NonSerialized()]
 		public System.Drawing.Rectangle SelectionRect;//Rechteck, dass vom Auswahlrechteck erstellt wird (auch bei mehreren Objekten)
 		[NonSerialized()]
-		public byte Paint_Mode = 10;//zondert die Objekte die haltlich gezeichnet werden
+		public byte Paint_Mode = (byte)PaintModes.Player;//zondert die Objekte die haltlich gezeichnet werden
 		[NonSerialized()]
 		public System.Collections.Hashtable GMPingObjexts = new Hashtable();//Die Objekte die der GM auf dem eigenen Screen als Ping auftauchen lässt, Hashtable eignet sich zur schnellen Suche,IDs Vom Typ WBObject
 		[NonSerialized()]
@@ -113,11 +113,11 @@ namespace DH_Client
 			//Wenn Bild hinzugefügt wird die Verteilung anfordern
 			if(_obj.GetType() == typeof(WBObject_Image))
 			{
-				// Message code 40 with the index asks for the image data to be sent out. Until it
-				// arrives the index can sit in ImageNotCompleteleyDistributed, which blocks moving
+				// WBGotImage with the index tells the others this client has the image. Until all
+				// have, the index can sit in ImageNotCompleteleyDistributed, which blocks moving
 				// the image.
 				var msg = new NetMsgObj_Send();
-				msg.Write((byte)40);
+				msg.Write((byte)NetMsg.WBGotImage);
 				msg.Write(index);
 				this._DH_Client.SendData(msg);
 			}
@@ -422,9 +422,9 @@ namespace DH_Client
 				if(WB_Objects[(int)IndexOfObjectToMove[i]].GetType() != typeof(WBObject_AttributeBox))
 				{
 					NetMsgObj_Send msg = new NetMsgObj_Send();
-					// Attribute boxes are not sent here. Every other selected object sends code 9
-					// with its index and final OffsetX/OffsetY.
-					msg.Write((byte)9);
+					// Attribute boxes are not sent here. Every other selected object sends
+					// WBObjectOffsetUpdate with its index and final OffsetX/OffsetY.
+					msg.Write((byte)NetMsg.WBObjectOffsetUpdate);
 					msg.Write((int)IndexOfObjectToMove[i]);
 					msg.Write(((WBObject)WB_Objects[(int)IndexOfObjectToMove[i]]).OffsetX);
 					msg.Write(((WBObject)WB_Objects[(int)IndexOfObjectToMove[i]]).OffsetY);
@@ -581,8 +581,8 @@ namespace DH_Client
 				if(WB_Objects[(int)IndexOfObjectToMove[i]].GetType() != typeof(WBObject_AttributeBox) || ((WBObject_AttributeBox)WB_Objects[(int)IndexOfObjectToMove[i]]).isInitiativeBox)
 				{
 					NetMsgObj_Send msg = new NetMsgObj_Send();
-					// Message code 10 with the index deletes the object on the other clients.
-					msg.Write((byte)10);
+					// WBObjectDelete with the index deletes the object on the other clients.
+					msg.Write((byte)NetMsg.WBObjectDelete);
 					msg.Write((int)IndexOfObjectToMove[i]);
 					this._DH_Client.SendData(msg);
 					((WBObject)WB_Objects[(int)IndexOfObjectToMove[i]]).Dispose();
@@ -613,8 +613,8 @@ namespace DH_Client
 		public void DeleteAllObjects()
 		{
 			NetMsgObj_Send msg = new NetMsgObj_Send();
-			// Code 25 only asks for a clear. The local collections are not emptied here.
-			msg.Write((byte)25);
+			// WBDeleteAllObjects only asks for a clear. The local collections are not emptied here.
+			msg.Write((byte)NetMsg.WBDeleteAllObjects);
 			this._DH_Client.SendData(msg);
 			if(!this._DH_Client._main_frm.mi_NPCInfo.Enabled )
 			{

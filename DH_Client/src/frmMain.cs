@@ -955,7 +955,7 @@ namespace DH_Client
 						}
 					}
 				}
-				if(_WB.Paint_Mode == 10 & AttrBoxFound == false)
+				if(_WB.Paint_Mode == (byte)PaintModes.Player & AttrBoxFound == false)
 				if(_WB.WB_Objects_Indices.Contains(_WB.ActivePlayerControledNPC))
 				{
 					((WBObject_NPC)_WB.WB_Objects[_WB.ActivePlayerControledNPC]).position++;
@@ -964,7 +964,7 @@ namespace DH_Client
 
 					((WBObject_NPC)_WB.WB_Objects[_WB.ActivePlayerControledNPC]).CalculateBorders(this.pictureBox1.CreateGraphics(), this);
 					NetMsgObj_Send _NetMsgObj_Send = new DH_Client.NetMsgObj_Send();
-					_NetMsgObj_Send.Write((Byte)24);//OPT_CLIENT_TO_SERVER_CHANGE_MOVINGDIRECTION_NPC
+					_NetMsgObj_Send.Write((Byte)NetMsg.WBNPCModeUpdate);
 					_NetMsgObj_Send.Write(_WB.ActivePlayerControledNPC);
 					_NetMsgObj_Send.Write(((WBObject_NPC)_WB.WB_Objects[_WB.ActivePlayerControledNPC]).position);
 					_DH_Client.SendData(_NetMsgObj_Send);
@@ -974,7 +974,7 @@ namespace DH_Client
 			}
 			#endregion
 			#region Schachfigur umspiegeln (Spieler + NPC)
-			else if( e.Button == MouseButtons.Right && _WB.Paint_Mode == 5 && _WB.HaveObjectToMove == true && _WB.IndexOfObjectToMove.Count == 1 && _WB.WB_Objects[_WB.IndexOfObjectToMove[0]].GetType() == typeof(WBObject_Image) && ((WBObject_Image)_WB.WB_Objects[_WB.IndexOfObjectToMove[0]]).isPosOverResizeThing(e.X, e.Y))
+			else if( e.Button == MouseButtons.Right && _WB.Paint_Mode == (byte)PaintModes.Select && _WB.HaveObjectToMove == true && _WB.IndexOfObjectToMove.Count == 1 && _WB.WB_Objects[_WB.IndexOfObjectToMove[0]].GetType() == typeof(WBObject_Image) && ((WBObject_Image)_WB.WB_Objects[_WB.IndexOfObjectToMove[0]]).isPosOverResizeThing(e.X, e.Y))
 			{
 				WBObject_Image img = ((WBObject_Image)_WB.WB_Objects[_WB.IndexOfObjectToMove[0]]);
 				img.width = img._image.Width;
@@ -985,7 +985,7 @@ namespace DH_Client
 				return;
 			}
 				
-			else if(e.Button == MouseButtons.Right && _WB.Paint_Mode == 10 && _DH_Client.MyPlayerIndex() >= 0)
+			else if(e.Button == MouseButtons.Right && _WB.Paint_Mode == (byte)PaintModes.Player && _DH_Client.MyPlayerIndex() >= 0)
 			{
 				((WBObject_Player)_WB.WB_Objects[_DH_Client.MyPlayerIndex()]).position++;
 				if(((WBObject_Player)_WB.WB_Objects[_DH_Client.MyPlayerIndex()]).position == 8)
@@ -994,7 +994,7 @@ namespace DH_Client
 				((WBObject_Player)_WB.WB_Objects[_DH_Client.MyPlayerIndex()]).CalculateBorders(_DH_Client.UserIDs, this.pictureBox1.CreateGraphics(), this);
 
 				NetMsgObj_Send _NetMsgObj_Send = new DH_Client.NetMsgObj_Send();
-				_NetMsgObj_Send.Write((Byte)16);//OPT_CLIENT_TO_SERVER_CHANGE_MOVINGDIRECTION
+				_NetMsgObj_Send.Write((Byte)NetMsg.WBPlayerModeUpdate);
 				_NetMsgObj_Send.Write(_DH_Client.MyPlayerIndex());
 				_NetMsgObj_Send.Write(((WBObject_Player)_WB.WB_Objects[_DH_Client.MyPlayerIndex()]).position);
 				_DH_Client.SendData(_NetMsgObj_Send);
@@ -1004,7 +1004,7 @@ namespace DH_Client
 			#endregion
 
             #region NPC set
-            if (e.Button == MouseButtons.Right && _WB.Paint_Mode == 9)
+            if (e.Button == MouseButtons.Right && _WB.Paint_Mode == (byte)PaintModes.NPC)
             {
 				_temp_object = new WBObject_NPC(e.X,e.Y,pict_color_pick.BackColor,GetActWidth(),_WB,GetOpacity());
 				InputBoxResult content_box = InputBox.Show(_L._LS.Read("str_EnterNPCName"), "NPC", LastNPCName);
@@ -1036,11 +1036,11 @@ namespace DH_Client
 				switch(_WB.Paint_Mode)
 				{
 					#region MS_SELECT
-					case 5:
+					case (byte)PaintModes.Select:
                         #region suche nach handles am bild
                         if (_WB.HaveObjectToMove && _WB.IndexOfObjectToMove.Count == 1 && _WB.WB_Objects[_WB.IndexOfObjectToMove[0]].GetType() == typeof(WBObject_Image) && ((WBObject_Image)_WB.WB_Objects[_WB.IndexOfObjectToMove[0]]).isPosOverResizeThing(e.X, e.Y))
                         {
-                            _WB.Paint_Mode = 14;
+                            _WB.Paint_Mode = (byte)PaintModes.ImageResize;
 
                             StartClickX = e.X - ((WBObject_Image)_WB.WB_Objects[_WB.IndexOfObjectToMove[0]])._Right - ((WBObject_Image)_WB.WB_Objects[_WB.IndexOfObjectToMove[0]]).OffsetX;
                             StartClickY = e.Y - ((WBObject_Image)_WB.WB_Objects[_WB.IndexOfObjectToMove[0]])._Bottom - ((WBObject_Image)_WB.WB_Objects[_WB.IndexOfObjectToMove[0]]).OffsetY;
@@ -1081,8 +1081,8 @@ namespace DH_Client
                         break;
                     #endregion
                     #region MS_MOVE
-                    case 4:
-					case 6:
+                    case (byte)PaintModes.Move:
+					case (byte)PaintModes.MoveDoIt:
 						if(_WB.HaveObjectToMove & _WB.DoesIntersect(_WB.SelectionRect, e.X, e.Y) == true)
 						{
 							for(int i=0; i<_WB.IndexOfObjectToMove.Count; i++)
@@ -1090,47 +1090,47 @@ namespace DH_Client
                                 _WB.MoveObjectStartX[i] = e.X - ((WBObject)_WB.WB_Objects[(int)_WB.IndexOfObjectToMove[i]]).OffsetX;
                                 _WB.MoveObjectStartY[i] = e.Y - ((WBObject)_WB.WB_Objects[(int)_WB.IndexOfObjectToMove[i]]).OffsetY;
 							}
-							_WB.Paint_Mode = 6;
+							_WB.Paint_Mode = (byte)PaintModes.MoveDoIt;
 							_WB.DoPaintWithoutSelectedObjects(_DH_Client._main_frm.pictureBox1.CreateGraphics());
 							_WB.DrawSelectedObjects(_DH_Client._main_frm.pictureBox1.CreateGraphics());
 						}
 						else
-							_WB.Paint_Mode = 5;
+							_WB.Paint_Mode = (byte)PaintModes.Select;
 						break;
 					#endregion
 					#region MS_LINE
-					case 1:
+					case (byte)PaintModes.Line:
 						_temp_object = new WBObject_Line(e.X, e.Y, pict_color_pick.BackColor, GetActWidth(), GetOpacity());
 						
 						break;
 					#endregion
 					#region MS_LINES
-					case 2:
+					case (byte)PaintModes.Lines:
 						_temp_object = new WBObject_Lines(e.X, e.Y, pict_color_pick.BackColor, GetActWidth(), GetOpacity());
 						
 						break;
 					#endregion
 					#region MS_RECTANGLE
-					case 3:
+					case (byte)PaintModes.Rectangle:
 						_temp_object = new WBObject_Rectangle(e.X, e.Y, pict_color_pick.BackColor, GetActWidth(), GetOpacity());
 					
 						break;
-					case 11:
+					case (byte)PaintModes.RectangleFilled:
 						_temp_object = new WBObject_Rectangle(e.X, e.Y, pict_color_pick.BackColor, GetActWidth(), GetOpacity());
 						((WBObject_Rectangle)_temp_object).filled = true;
 						break;
 					#endregion
 					#region MS_CIRCLE
-					case 12:
+					case (byte)PaintModes.Circle:
 						_temp_object = new WBObject_Circle(e.X, e.Y, pict_color_pick.BackColor, GetActWidth(),GetOpacity());
 						break;
-					case 13:
+					case (byte)PaintModes.CircleFilled:
 						_temp_object = new WBObject_Circle(e.X, e.Y, pict_color_pick.BackColor, GetActWidth(),GetOpacity());
 						((WBObject_Circle)_temp_object).filled = true;
 						break;
 					#endregion
 					#region MS_TEXT
-					case 7:
+					case (byte)PaintModes.Text:
 						_temp_object = new WBObject_Text(e.X, e.Y, pict_color_pick.BackColor, GetOpacity());
 						((WBObject_Text)_temp_object).text = InputBox.Show(_L._LS.Read("str_EnterText")).Text.Trim();
 						if( ((WBObject_Text)_temp_object).text != "")
@@ -1142,7 +1142,7 @@ namespace DH_Client
 						break;
 					#endregion
 					#region MS_IMAGE
-					case 8:
+					case (byte)PaintModes.Image:
 						openFileDialog1.Filter = "Images|*.bmp;*.jpg;*.gif;*.png";
 						if (openFileDialog1.ShowDialog()==DialogResult.OK)
 						{
@@ -1189,7 +1189,7 @@ namespace DH_Client
 
 							int test = _WB.AddObject(_temp_object);
 							NetMsgObj_Send _NetMsgObj_Send = new DH_Client.NetMsgObj_Send();
-							_NetMsgObj_Send.Write((Byte)41);//OPT_CLIENT_TO_SERVER_IMAGE
+							_NetMsgObj_Send.Write((Byte)NetMsg.WBStartDistributingImage);
 							_NetMsgObj_Send.Write(test);
 							_NetMsgObj_Send.Write(KeysToSendThis.Count);
 							for (int i=0;i<KeysToSendThis.Count;i++)
@@ -1206,7 +1206,7 @@ namespace DH_Client
 						
 					#endregion
 					#region MS_NPC
-					case 9:
+					case (byte)PaintModes.NPC:
 					{
 						_temp_object = new WBObject_NPC(e.X,e.Y,pict_color_pick.BackColor,GetActWidth(),_WB,GetOpacity());
 						if (NPC_Names_Numbers.ContainsKey(""))
@@ -1223,7 +1223,7 @@ namespace DH_Client
 					}
 					#endregion
 					#region MS_PLAYER
-					case 10:
+					case (byte)PaintModes.Player:
 						if(AltKey)
 						{
 							foreach (int _key in _WB.WB_Objects.Keys)
@@ -1233,7 +1233,7 @@ namespace DH_Client
 									_WB.IndexOfObjectToMove = new ArrayList();
 									_WB.MoveObjectStartX = new ArrayList();
 									_WB.MoveObjectStartY = new ArrayList();
-									_WB.Paint_Mode = 6;
+									_WB.Paint_Mode = (byte)PaintModes.MoveDoIt;
 									_WB.AddItemToMove(_key, e.X, e.Y);
 									_WB.DoPaintWithoutSelectedObjects(_DH_Client._main_frm.pictureBox1.CreateGraphics());
 									_WB.DrawSelectedObjects(_DH_Client._main_frm.pictureBox1.CreateGraphics());
@@ -1246,7 +1246,7 @@ namespace DH_Client
 									_WB.IndexOfObjectToMove = new ArrayList();
 									_WB.MoveObjectStartX = new ArrayList();
 									_WB.MoveObjectStartY = new ArrayList();
-									_WB.Paint_Mode = 6;
+									_WB.Paint_Mode = (byte)PaintModes.MoveDoIt;
 									_WB.AddItemToMove(_key, e.X, e.Y);
 									_WB.DoPaintWithoutSelectedObjects(_DH_Client._main_frm.pictureBox1.CreateGraphics());
 									_WB.DrawSelectedObjects(_DH_Client._main_frm.pictureBox1.CreateGraphics());
@@ -1352,7 +1352,7 @@ namespace DH_Client
 			}
 			#endregion
 			#region Schachfigur mit rechtsklick +1 (Spieler + NPC)
-			if( e.Button == MouseButtons.Right && _WB.Paint_Mode == 5 && _WB.HaveObjectToMove == true && !_WB.DoesIntersect(_WB.SelectionRect, e.X, e.Y))
+			if( e.Button == MouseButtons.Right && _WB.Paint_Mode == (byte)PaintModes.Select && _WB.HaveObjectToMove == true && !_WB.DoesIntersect(_WB.SelectionRect, e.X, e.Y))
 			{
 				for(int i=0; i<_WB.IndexOfObjectToMove.Count; i++)
 				{
@@ -1364,7 +1364,7 @@ namespace DH_Client
 
 						((WBObject_NPC)_WB.WB_Objects[(int)_WB.IndexOfObjectToMove[i]]).CalculateBorders(this.pictureBox1.CreateGraphics(), this);
 						NetMsgObj_Send _NetMsgObj_Send = new DH_Client.NetMsgObj_Send();
-						_NetMsgObj_Send.Write((Byte)24);//OPT_CLIENT_TO_SERVER_CHANGE_MOVINGDIRECTION_NPC
+						_NetMsgObj_Send.Write((Byte)NetMsg.WBNPCModeUpdate);
 						_NetMsgObj_Send.Write((int)_WB.IndexOfObjectToMove[i]);
 						_NetMsgObj_Send.Write(((WBObject_NPC)_WB.WB_Objects[(int)_WB.IndexOfObjectToMove[i]]).position);
 						_DH_Client.SendData(_NetMsgObj_Send);
@@ -1372,7 +1372,7 @@ namespace DH_Client
 				}
 				
 				_WB.DoPaint();
-				_WB.Paint_Mode = 5;
+				_WB.Paint_Mode = (byte)PaintModes.Select;
 			}
 			#endregion
 			}
@@ -1406,55 +1406,55 @@ namespace DH_Client
 			switch(i)
 			{
 				case 0:/* Select */
-					_WB.Paint_Mode = 5;
+					_WB.Paint_Mode = (byte)PaintModes.Select;
 					break;
 				case 1:/* Line */
-					_WB.Paint_Mode = 1;
+					_WB.Paint_Mode = (byte)PaintModes.Line;
 					_WB.HaveObjectToMove=false;
 					_WB.DoPaint(this.pictureBox1.CreateGraphics());
 					break;
 				case 2:/* Lines */
-					_WB.Paint_Mode = 2;
+					_WB.Paint_Mode = (byte)PaintModes.Lines;
 					_WB.HaveObjectToMove=false;
 					_WB.DoPaint(this.pictureBox1.CreateGraphics());
 					break;
 				case 3:/* Rectangle */
-					_WB.Paint_Mode = 3;
+					_WB.Paint_Mode = (byte)PaintModes.Rectangle;
 					_WB.HaveObjectToMove=false;
 					_WB.DoPaint(this.pictureBox1.CreateGraphics());
 					break;
 				case 4:
-					_WB.Paint_Mode = 11;
+					_WB.Paint_Mode = (byte)PaintModes.RectangleFilled;
 					_WB.HaveObjectToMove=false;
 					_WB.DoPaint(this.pictureBox1.CreateGraphics());
 					break;
 				case 5:
-					_WB.Paint_Mode = 12;
+					_WB.Paint_Mode = (byte)PaintModes.Circle;
 					_WB.HaveObjectToMove=false;
 					_WB.DoPaint(this.pictureBox1.CreateGraphics());
 					break;
 				case 6:
-					_WB.Paint_Mode = 13;
+					_WB.Paint_Mode = (byte)PaintModes.CircleFilled;
 					_WB.HaveObjectToMove=false;
 					_WB.DoPaint(this.pictureBox1.CreateGraphics());
 					break;
 				case 7:/* Text */
-					_WB.Paint_Mode = 7;
+					_WB.Paint_Mode = (byte)PaintModes.Text;
 					_WB.HaveObjectToMove=false;
 					_WB.DoPaint(this.pictureBox1.CreateGraphics());
 					break;
 				case 8:/* Image */
-					_WB.Paint_Mode = 8;
+					_WB.Paint_Mode = (byte)PaintModes.Image;
 					_WB.HaveObjectToMove=false;
 					_WB.DoPaint(this.pictureBox1.CreateGraphics());
 					break;
 				case 9:/* NPC */
-					_WB.Paint_Mode = 9;
+					_WB.Paint_Mode = (byte)PaintModes.NPC;
 					_WB.HaveObjectToMove=false;
 					_WB.DoPaint(this.pictureBox1.CreateGraphics());
 					break;
 				case 10:/* Player */
-					_WB.Paint_Mode = 10;
+					_WB.Paint_Mode = (byte)PaintModes.Player;
 					_WB.HaveObjectToMove=false;
 					_WB.DoPaint(this.pictureBox1.CreateGraphics());
 					break;
@@ -1466,11 +1466,11 @@ namespace DH_Client
 		{
 			if(_DH_Client.IsConnected==false)
 				return;
-			if(e.Button == MouseButtons.Left | e.Button == MouseButtons.Right & _WB.Paint_Mode==6)
+			if(e.Button == MouseButtons.Left | e.Button == MouseButtons.Right & _WB.Paint_Mode==(byte)PaintModes.MoveDoIt)
 			{
 				switch(_WB.Paint_Mode)
 				{
-					case 5:
+					case (byte)PaintModes.Select:
 						#region Rückmeldung p_Click Event
 						_WB.RemoveSelectionRectangle();
 						if(e.X == this.StartClickX & e.Y == this.StartClickY & (!_WB.HaveObjectToMove || !ControlKey) )
@@ -1592,9 +1592,9 @@ namespace DH_Client
 						}
 						break;
 						#endregion
-					case 6:
+					case (byte)PaintModes.MoveDoIt:
 						#region Rückmeldung p_Move Event
-						_WB.Paint_Mode = 5;
+						_WB.Paint_Mode = (byte)PaintModes.Select;
 						for(int i=0; i<_WB.IndexOfObjectToMove.Count; i++)
 						{
 							((WBObject)_WB.WB_Objects[(int)_WB.IndexOfObjectToMove[i]]).OffsetX = e.X - (int)_WB.MoveObjectStartX[i];
@@ -1604,12 +1604,12 @@ namespace DH_Client
 						_WB.UpdateObject();
 						if(!_DH_Client.isGM)
 						{
-							_WB.Paint_Mode = 10;
+							_WB.Paint_Mode = (byte)PaintModes.Player;
 							_WB.HaveObjectToMove = false;
 						}
 						break;
 						#endregion
-					case 1:
+					case (byte)PaintModes.Line:
 						#region Rückmeldung p_Line Event
 						if( _temp_object == null)
 						{
@@ -1627,7 +1627,7 @@ namespace DH_Client
 						_WB.DoPaint(this.pictureBox1.CreateGraphics());
 						break;
 						#endregion
-					case 2:
+					case (byte)PaintModes.Lines:
 						#region Rückmeldung p_Lines Event
 						if( _temp_object == null)
 						{
@@ -1644,8 +1644,8 @@ namespace DH_Client
 						_WB.DoPaint(this.pictureBox1.CreateGraphics());
 						break;
 						#endregion
-					case 3:
-					case 11:
+					case (byte)PaintModes.Rectangle:
+					case (byte)PaintModes.RectangleFilled:
 						#region Rückmeldung p_Rectangle Event
 						if( _temp_object == null)
 						{
@@ -1682,8 +1682,8 @@ namespace DH_Client
 						_WB.DoPaint(this.pictureBox1.CreateGraphics());
 						break;
 						#endregion
-					case 12:
-					case 13:
+					case (byte)PaintModes.Circle:
+					case (byte)PaintModes.CircleFilled:
 						#region Rückmeldung p_Circle Event
 						if( _temp_object == null)
 						{
@@ -1699,7 +1699,7 @@ namespace DH_Client
 						_WB.DoPaint(this.pictureBox1.CreateGraphics());
 						break;
 						#endregion
-					case 14:
+					case (byte)PaintModes.ImageResize:
 						#region Bild in Größe ändern
                         {
                             WBObject_Image img = ((WBObject_Image)_WB.WB_Objects[_WB.IndexOfObjectToMove[0]]);
@@ -1723,7 +1723,7 @@ namespace DH_Client
                             img.height = (int)(img._image.Height * faktor);
                             img.CalculateBorders();
                             _WB.DoPaint();
-                            _WB.Paint_Mode = 5;
+                            _WB.Paint_Mode = (byte)PaintModes.Select;
                             SendImageResize((int)_WB.IndexOfObjectToMove[0], img.width, img.height);
                             break;
                         }
@@ -1735,11 +1735,11 @@ namespace DH_Client
 		{
 			if(_DH_Client.IsConnected==false)
 				return;
-			if(e.Button == MouseButtons.Left | e.Button == MouseButtons.Right & _WB.Paint_Mode==6)
+			if(e.Button == MouseButtons.Left | e.Button == MouseButtons.Right & _WB.Paint_Mode==(byte)PaintModes.MoveDoIt)
 			{
 				switch(_WB.Paint_Mode)
 				{
-					case 5:
+					case (byte)PaintModes.Select:
 						#region Select/Move Paintmode Bewegung erkennen
 						if(_WB.HaveObjectToMove && _WB.DoesIntersect(_WB.SelectionRect, StartClickX, StartClickY))
 						{
@@ -1751,7 +1751,7 @@ namespace DH_Client
 									_WB.MoveObjectStartY[i] = this.StartClickY - ((WBObject)_WB.WB_Objects[_WB.IndexOfObjectToMove[i]]).OffsetY;
 								}
 								_WB.HaveObjectToMove = true;
-								_WB.Paint_Mode = 6;
+								_WB.Paint_Mode = (byte)PaintModes.MoveDoIt;
 								_WB.DoPaintWithoutSelectedObjects(_DH_Client._main_frm.pictureBox1.CreateGraphics());
 								_WB.DrawSelectedObjects(_DH_Client._main_frm.pictureBox1.CreateGraphics());
 								break;
@@ -1767,7 +1767,7 @@ namespace DH_Client
 									_WB.MoveObjectStartX = new ArrayList();
 									_WB.MoveObjectStartY = new ArrayList();
 									_WB.AddItemToMove(_key, StartClickX, StartClickY);
-									_WB.Paint_Mode = 6;
+									_WB.Paint_Mode = (byte)PaintModes.MoveDoIt;
 									_WB.DoPaintWithoutSelectedObjects(_DH_Client._main_frm.pictureBox1.CreateGraphics());
 									_WB.DrawSelectedObjects(_DH_Client._main_frm.pictureBox1.CreateGraphics());
 									return;
@@ -1785,7 +1785,7 @@ namespace DH_Client
 						}
 						break;
 						#endregion
-					case 6:
+					case (byte)PaintModes.MoveDoIt:
 						#region Move oder Paste im Paintmode
 
 						for(int i=0; i<_WB.IndexOfObjectToMove.Count; i++)
@@ -1797,7 +1797,7 @@ namespace DH_Client
 						
 						break;
 						#endregion
-					case 1:
+					case (byte)PaintModes.Line:
 						#region Line Paintmode Bewegung erkennen
 						if( _temp_object == null)
 						{
@@ -1809,7 +1809,7 @@ namespace DH_Client
 						_WB.DoPaintTempObj(this.pictureBox1.CreateGraphics(), _temp_object);
 						break;
 						#endregion
-					case 2:
+					case (byte)PaintModes.Lines:
 						#region Lines Paintmode Bewegung erkennen
 						if( _temp_object == null)
 						{
@@ -1820,8 +1820,8 @@ namespace DH_Client
 						_WB.DoPaintTempObj(this.pictureBox1.CreateGraphics(), _temp_object);
 						break;
 						#endregion
-					case 3:
-					case 11:
+					case (byte)PaintModes.Rectangle:
+					case (byte)PaintModes.RectangleFilled:
 						#region Rectangle Paintmode Bewegung erkennen
 						if( _temp_object == null)
 						{
@@ -1853,8 +1853,8 @@ namespace DH_Client
 						_WB.DoPaintTempObj(this.pictureBox1.CreateGraphics(), _temp_object);
 						break;
 						#endregion
-					case 12:
-					case 13:
+					case (byte)PaintModes.Circle:
+					case (byte)PaintModes.CircleFilled:
 						#region Circle Paintmode Bewegung erkennen
 						if( _temp_object == null)
 						{
@@ -1865,7 +1865,7 @@ namespace DH_Client
 						_WB.DoPaintTempObj(this.pictureBox1.CreateGraphics(), _temp_object);
 						break;
 						#endregion
-					case 14:
+					case (byte)PaintModes.ImageResize:
 						#region Bild ändert Größe
                                                 {
                                                     WBObject_Image img = ((WBObject_Image)_WB.WB_Objects[_WB.IndexOfObjectToMove[0]]);
@@ -2042,7 +2042,7 @@ namespace DH_Client
 			colorDialog1.Color = pict_color_pick.BackColor;
 			colorDialog1.ShowDialog();
 			pict_color_pick.BackColor = colorDialog1.Color;
-			if(_DH_Client.IsConnected && _WB.Paint_Mode == 10 && _DH_Client.MyPlayerIndex() >= 0)
+			if(_DH_Client.IsConnected && _WB.Paint_Mode == (byte)PaintModes.Player && _DH_Client.MyPlayerIndex() >= 0)
 			{
 				((WBObject_Player)_WB.WB_Objects[_DH_Client.MyPlayerIndex()]).color = pict_color_pick.BackColor;
 				SendPlayerPosUpdate();
@@ -2147,7 +2147,7 @@ namespace DH_Client
 				if(ibr.ReturnCode == DialogResult.OK)
 				{
 					NetMsgObj_Send _NetMsgObj_Send = new DH_Client.NetMsgObj_Send();
-					_NetMsgObj_Send.Write((Byte)13);//OPT_CLIENT_TO_SERVER_REMOTE_GM
+					_NetMsgObj_Send.Write((Byte)NetMsg.IWantToBeGM);
 					_NetMsgObj_Send.Write(ibr.Text);
 					_DH_Client.SendData(_NetMsgObj_Send);
 				}
@@ -2165,7 +2165,7 @@ namespace DH_Client
 			if(_pIndex > -1)
 			{
 				NetMsgObj_Send _NetMsgObj_Send = new DH_Client.NetMsgObj_Send();
-				_NetMsgObj_Send.Write((Byte)17);//OPT_CLIENT_TO_SERVER_PLAYER
+				_NetMsgObj_Send.Write((Byte)NetMsg.WBPlayerPosUpdate);
 				_NetMsgObj_Send.Write(_pIndex);
 				_NetMsgObj_Send.Write(((WBObject_Player)_WB.WB_Objects[_pIndex]).OffsetX);
 				_NetMsgObj_Send.Write(((WBObject_Player)_WB.WB_Objects[_pIndex]).OffsetY);
@@ -2180,7 +2180,7 @@ namespace DH_Client
         public void SendNPCPosUpdate(int _key)
         {
             NetMsgObj_Send _NetMsgObj_Send = new DH_Client.NetMsgObj_Send();
-            _NetMsgObj_Send.Write((Byte)23);//OPT_CLIENT_TO_SERVER_NPC
+            _NetMsgObj_Send.Write((Byte)NetMsg.WBNPCPosUpdate);
             _NetMsgObj_Send.Write(_key);
             _NetMsgObj_Send.Write(((WBObject_NPC)_WB.WB_Objects[_key]).OffsetX);
             _NetMsgObj_Send.Write(((WBObject_NPC)_WB.WB_Objects[_key]).OffsetY);
@@ -2250,7 +2250,7 @@ namespace DH_Client
 		private void SendPing(int _key, int X, int Y)
 		{
 			NetMsgObj_Send _NetMsgObj_Send = new DH_Client.NetMsgObj_Send();
-			_NetMsgObj_Send.Write((Byte)26);//OPT_CLIENT_TO_SERVER_PING
+			_NetMsgObj_Send.Write((Byte)NetMsg.WBSendPing);
 			_NetMsgObj_Send.Write(_key);
 			_NetMsgObj_Send.Write(X);
 			_NetMsgObj_Send.Write(Y);
@@ -2303,7 +2303,7 @@ namespace DH_Client
 			if(_DH_Client.IsConnected)
 			{
 				NetMsgObj_Send _NetMsgObj_Send = new DH_Client.NetMsgObj_Send();
-				_NetMsgObj_Send.Write((Byte)30);//OPT_CLIENT_ADJ_NPC_TO_GRID_SETTING
+				_NetMsgObj_Send.Write((Byte)NetMsg.SendAdjustNPCtoGridSetting);
 				_NetMsgObj_Send.Write(_Settings.AdjustNPCtoGrid);
 				_DH_Client.SendData(_NetMsgObj_Send);
 			}
@@ -2313,7 +2313,7 @@ namespace DH_Client
             if (_DH_Client.IsConnected)
             {
                 NetMsgObj_Send _NetMsgObj_Send = new DH_Client.NetMsgObj_Send();
-                _NetMsgObj_Send.Write((Byte)22);//OPT_CLIENT_TO_SERVER_GRID_SETTINGS
+                _NetMsgObj_Send.Write((Byte)NetMsg.SendGridSettings);
                 _NetMsgObj_Send.Write(_Settings.GridSpacing);
                 _DH_Client.SendData(_NetMsgObj_Send);
             }
@@ -2424,7 +2424,7 @@ namespace DH_Client
 		public void SendNPCNameChange(int index, string Name)
 		{
 			NetMsgObj_Send _NetMsgObj_Send = new DH_Client.NetMsgObj_Send();
-			_NetMsgObj_Send.Write((Byte)34);//OPT_CLIENT_TO_SERVER_CHANGE_NPC_NAME
+			_NetMsgObj_Send.Write((Byte)NetMsg.SendNPCNameChange);
 			_NetMsgObj_Send.Write(index);
 			_NetMsgObj_Send.Write(Name);
 			_DH_Client.SendData(_NetMsgObj_Send);
@@ -2433,7 +2433,7 @@ namespace DH_Client
 		public void SendInitiativeBoxChange(int index, string Name, string Value)
 		{
 			NetMsgObj_Send _NetMsgObj_Send = new DH_Client.NetMsgObj_Send();
-			_NetMsgObj_Send.Write((Byte)33);//OPT_CLIENT_TO_SERVER_CHANGE_INITIATIVE_ENTRY
+			_NetMsgObj_Send.Write((Byte)NetMsg.InitiativeBoxUpdate);
 			_NetMsgObj_Send.Write(index);
 			_NetMsgObj_Send.Write(Name);
 			_NetMsgObj_Send.Write(Value);
@@ -2476,7 +2476,7 @@ namespace DH_Client
         {
             pictbox_DrawWidth.Invalidate();
 
-            if (_DH_Client.IsConnected && _WB.Paint_Mode == 10 && _DH_Client.MyPlayerIndex() >= 0)
+            if (_DH_Client.IsConnected && _WB.Paint_Mode == (byte)PaintModes.Player && _DH_Client.MyPlayerIndex() >= 0)
             {
                 ((WBObject_Player)_WB.WB_Objects[_DH_Client.MyPlayerIndex()]).drawwidth = 7 - scrl_Drawwidth.Value;
                 SendPlayerPosUpdate();
@@ -2499,7 +2499,7 @@ namespace DH_Client
         private void SendImageResize(int key, int newwidth, int newheight)
         {
             NetMsgObj_Send _NetMsgObj_Send = new DH_Client.NetMsgObj_Send();
-            _NetMsgObj_Send.Write((Byte)35);//OPT_CLIENT_TO_SERVER_IMAGE_RESIZE
+            _NetMsgObj_Send.Write((Byte)NetMsg.SendImageResize);
             _NetMsgObj_Send.Write(key);
             _NetMsgObj_Send.Write(newwidth);
             _NetMsgObj_Send.Write(newheight);
@@ -2521,7 +2521,7 @@ namespace DH_Client
             if (_DH_Client.isGM && _DH_Client.IsConnected && (string)trckbar_GridSpacing.Tag != "DontSend")
             {
                 NetMsgObj_Send _NetMsgObj_Send = new DH_Client.NetMsgObj_Send();
-                _NetMsgObj_Send.Write((Byte)22);//OPT_CLIENT_TO_SERVER_GRID_SETTINGS
+                _NetMsgObj_Send.Write((Byte)NetMsg.SendGridSettings);
                 _NetMsgObj_Send.Write(trckbar_GridSpacing.Value);
                 _DH_Client.SendData(_NetMsgObj_Send);
 
@@ -2544,7 +2544,7 @@ namespace DH_Client
             {
                 this.cmb_Opacity.Text = "100%";
             }
-			if (_DH_Client.IsConnected && _WB.Paint_Mode == 10 && _DH_Client.MyPlayerIndex() >= 0)
+			if (_DH_Client.IsConnected && _WB.Paint_Mode == (byte)PaintModes.Player && _DH_Client.MyPlayerIndex() >= 0)
 			{
 				((WBObject_Player)_WB.WB_Objects[_DH_Client.MyPlayerIndex()]).opacity = GetOpacity();
 				SendPlayerPosUpdate();

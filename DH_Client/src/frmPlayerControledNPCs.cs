@@ -186,9 +186,9 @@ namespace DH_Client
             }
 
             NetMsgObj_Send _NetMsg = new NetMsgObj_Send();
-            // Message layout: type byte 43, then the count, then a pair of ints (board key, player
-            // ID) for each NPC. ID -1 means unassigned.
-            _NetMsg.Write((byte)43);
+            // Message layout: type byte PlayerControledNPCs, then the count, then a pair of ints
+            // (board key, player ID) for each NPC. ID -1 means unassigned.
+            _NetMsg.Write((byte)NetMsg.PlayerControledNPCs);
             _NetMsg.Write((int)NetMsg_AssignedTo.Count);
             foreach (int _index in NetMsg_AssignedTo.Keys)
             {

@@ -268,7 +268,7 @@ namespace LORDELIX
         public override NetMsgObj_Send GetSendMsg( int index)
         {
             NetMsgObj_Send nmo_s = new NetMsgObj_Send();
-            nmo_s.Write((byte)32);
+            nmo_s.Write((byte)NetMsg.WBInitiativeBox);
 
             nmo_s.Write(index);
             nmo_s.Write(NPCInfo.Entrys.Count);
@@ -385,7 +385,7 @@ namespace LORDELIX
         public override NetMsgObj_Send GetSendMsg(int index)
         {
             NetMsgObj_Send nmo_s = new NetMsgObj_Send();
-            nmo_s.Write((byte)20);
+            nmo_s.Write((byte)NetMsg.WBCircle);
 
             nmo_s.Write(index);
             nmo_s.Write(color.ToArgb());
