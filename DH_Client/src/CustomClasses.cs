@@ -280,8 +280,7 @@ namespace DH_Client
             byte[] ZwischenA = _msg.ReadByteArray();
           
             BildA.Write(ZwischenA, 0, ZwischenA.Length);
-            MemoryStream BildB = DecompressMemoryStream(BildA);
-            BildDatei = BildB;
+            BildDatei = DecompressMemoryStream(BildA);
             width = _msg.ReadInt32();
             height = _msg.ReadInt32();
             OffsetX = _msg.ReadInt32();
@@ -345,8 +344,7 @@ namespace DH_Client
             NetMsgObj_Send _msg = new NetMsgObj_Send();
             _msg.Write((Byte)NetMsg.WBImage);
             _msg.Write(index);
-            MemoryStream BildG = CompressMemorystream(BildDatei);
-            _msg.Write(BildG.ToArray());
+            _msg.Write(CompressMemorystream(BildDatei).ToArray());
             _msg.Write(width);
             _msg.Write(height);
             _msg.Write(OffsetX);

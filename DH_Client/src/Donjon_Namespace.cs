@@ -65,7 +65,7 @@ namespace DH_Client
         {
             get
             {
-                return (string)chk.Text;
+                return chk.Text;
             }
         }
 
@@ -232,7 +232,7 @@ namespace DH_Client
         {
             get
             {
-                return (string)chk.Text;
+                return chk.Text;
             }
         }
 
@@ -511,7 +511,7 @@ namespace DH_Client
             // compare it with the array length. A 12-byte payload gets the prefix 20 and a 20-byte
             // result. The buffered payload is copied, not consumed, so repeated calls give the
             // same bytes.
-            _bw.Write((long)_ms.Length + 8);
+            _bw.Write(_ms.Length + 8);
             _ms.WriteTo(tmp);
             return tmp.ToArray();
         }

@@ -209,7 +209,7 @@ namespace DH_Client
 				lock(this)
 				{
 					TimeSpan t = DateTime.UtcNow - new DateTime(1970, 1, 1);
-					double timestamp = (double)t.TotalMilliseconds;
+					double timestamp = t.TotalMilliseconds;
 					// Paints closer than 30 ms to the last one are not drawn now. A single
 					// one-shot timer repaints once the interval has passed, and further requests
 					// while it is pending are dropped and return false. The timer's own paint
@@ -323,7 +323,7 @@ namespace DH_Client
 		public void DoPaintTempObj(Graphics __G,object _temp)
 		{
 			TimeSpan t = DateTime.UtcNow - new DateTime(1970, 1, 1);
-			double timestamp = (double)t.TotalMilliseconds;
+			double timestamp = t.TotalMilliseconds;
 			// Same throttle as DoPaint but with 35 ms. The pending timer keeps the object handed
 			// to the first deferred call, and later calls are dropped while it waits, so the
 			// deferred paint shows that first object.
@@ -815,7 +815,7 @@ namespace DH_Client
 			// gets no line.
 			int numbersofgridh = width/gridspacing;
 			int numbersofgridv = height/gridspacing;
-			char actualChar = (char)65;
+			char actualChar = 'A';
 			int actualNumber = 1;
 			Font font = new Font(FontFamily.GenericSansSerif,8,FontStyle.Bold);
 			using(Pen grey10Pen = new Pen(c,.5f))

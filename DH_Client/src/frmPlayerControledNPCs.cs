@@ -189,10 +189,10 @@ namespace DH_Client
             // Message layout: type byte PlayerControledNPCs, then the count, then a pair of ints
             // (board key, player ID) for each NPC. ID -1 means unassigned.
             _NetMsg.Write((byte)NetMsg.PlayerControledNPCs);
-            _NetMsg.Write((int)NetMsg_AssignedTo.Count);
+            _NetMsg.Write(NetMsg_AssignedTo.Count);
             foreach (int _index in NetMsg_AssignedTo.Keys)
             {
-                _NetMsg.Write((int)_index);
+                _NetMsg.Write(_index);
                 _NetMsg.Write((int)NetMsg_AssignedTo[_index]);
             }
             main._DH_Client.SendData(_NetMsg);

@@ -106,7 +106,7 @@ namespace LORDELIX
 					msg = new NetMsgObj_Send();
 					msg.Write((byte)NetMsg.PlayerQuit);
 					msg.Write(((User)Users[e.socket_id]).Name);
-					msg.Write((int)e.socket_id);
+					msg.Write(e.socket_id);
 
 					if (((User)Users[e.socket_id]).Name != null)
 					{

@@ -161,7 +161,6 @@ namespace LORDELIX
 
             //We measure the string by making a fake pictureboxes Graphic Object
             PictureBox pb = new PictureBox();
-            Label l = new Label();
             Graphics tempgrp = pb.CreateGraphics();
             string temp = "";
 
@@ -174,7 +173,6 @@ namespace LORDELIX
             SizeF StringSize = tempgrp.MeasureString(temp, font);
             font.Dispose();
             tempgrp.Dispose();
-            l.Dispose();
             pb.Dispose();
 
             _Bottom = _Y + (int)StringSize.Height + 3;
@@ -371,14 +369,14 @@ namespace LORDELIX
 
         public WBObject_Circle(NetMsgObj_Read _msg)
         {
-            color = Color.FromArgb((int)_msg.ReadInt32());
-            drawwidth = (int)_msg.ReadInt32();
-            OffsetX = (int)_msg.ReadInt32();
-            OffsetY = (int)_msg.ReadInt32();
-            _X = (int)_msg.ReadInt32();
-            _Y = (int)_msg.ReadInt32();
-            radius = (float)_msg.ReadFloat();
-            filled = (bool)_msg.ReadBoolean();
+            color = Color.FromArgb(_msg.ReadInt32());
+            drawwidth = _msg.ReadInt32();
+            OffsetX = _msg.ReadInt32();
+            OffsetY = _msg.ReadInt32();
+            _X = _msg.ReadInt32();
+            _Y = _msg.ReadInt32();
+            radius = _msg.ReadFloat();
+            filled = _msg.ReadBoolean();
             opacity = _msg.ReadByte();
         }
 
