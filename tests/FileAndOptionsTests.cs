@@ -158,7 +158,7 @@ public class FileAndOptionsTests
 			Assert.StartsWith("For help on chatcommands just type /help", help.txt_HelpText.Text);
 			help.Close();
 
-			client.Handler("menuItem5_Click", EventArgs.Empty);
+			client.Handler("mi_about_Click", EventArgs.Empty);
 			frmAbout about = Application.OpenForms.OfType<frmAbout>().Single();
 			Assert.Contains(Application.ProductVersion, about.lbl_About.Text);
 			about.Close();

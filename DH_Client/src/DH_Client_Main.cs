@@ -122,7 +122,7 @@ namespace DH_Client
 					{
 						string nickname = _msg.ReadString();
 						int anzahl = _msg.ReadInt32();
-						int flag = _msg.ReadInt32();
+						int max = _msg.ReadInt32();
 						int adder = _msg.ReadInt32();
 						int result = 0;
 						System.Collections.ArrayList temp_result = new ArrayList();
@@ -141,7 +141,7 @@ namespace DH_Client
 						if(adder != 0)
 							temp_gesamt = temp_gesamt + " " + (adder>0?"+":"-") + " " + adder.ToString().Replace("-","") + " = " + (result+adder).ToString();
 						temp_ergebnis = temp_ergebnis.Trim();
-						AddChatMsg(string.Format(_main_frm._L._LS.Read("str_Roll"),nickname, anzahl, flag, temp_ergebnis, temp_gesamt));
+						AddChatMsg(string.Format(_main_frm._L._LS.Read("str_Roll"),nickname, anzahl, max, temp_ergebnis, temp_gesamt));
 					}
 					break;
 					
@@ -900,23 +900,23 @@ namespace DH_Client
 			//simpleroll
 			if(text.StartsWith("/d "))
 			{
-				int max = 1;
+				int anzahl = 1;
 				int adder = GetAdjust(ref text);
 				
 				if(text.Split(' ').Length==2)
 				{
 					if(IsNumeric(text.Split(' ')[1]))
 					{
-						max = int.Parse(text.Split(' ')[1]);
+						anzahl = int.Parse(text.Split(' ')[1]);
 					}
 				}
-				if(max>200)
-					max = 200;
+				if(anzahl>200)
+					anzahl = 200;
 				
 				_msg = new NetMsgObj_Send();
 				_msg.Write((byte)NetMsg.Roll);
 				_msg.Write(6);
-				_msg.Write(max);
+				_msg.Write(anzahl);
 				_msg.Write(adder);
 				SendData(_msg);
 			}

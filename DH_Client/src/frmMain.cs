@@ -523,7 +523,7 @@ namespace DH_Client
             // 
             this.mi_Options.Index = 4;
             this.mi_Options.Text = "&Options";
-            this.mi_Options.Click += new System.EventHandler(this.menuItem6_Click);
+            this.mi_Options.Click += new System.EventHandler(this.mi_Options_Click);
             // 
             // menuItem7
             // 
@@ -579,7 +579,7 @@ namespace DH_Client
             // 
             this.mi_about.Index = 2;
             this.mi_about.Text = "&About";
-            this.mi_about.Click += new System.EventHandler(this.menuItem5_Click);
+            this.mi_about.Click += new System.EventHandler(this.mi_about_Click);
             // 
             // pict_color_pick
             // 
@@ -1187,16 +1187,16 @@ namespace DH_Client
 							lbl_DistibutingImage.Text = string.Format(_L._LS.Read("lbl_DistibutingImage"), "0", KeysToSendThis.Count);
 							SetRedLabelPositions();
 
-							int test = _WB.AddObject(_temp_object);
+							int imageIndex = _WB.AddObject(_temp_object);
 							NetMsgObj_Send _NetMsgObj_Send = new DH_Client.NetMsgObj_Send();
 							_NetMsgObj_Send.Write((Byte)NetMsg.WBStartDistributingImage);
-							_NetMsgObj_Send.Write(test);
+							_NetMsgObj_Send.Write(imageIndex);
 							_NetMsgObj_Send.Write(KeysToSendThis.Count);
 							for (int i=0;i<KeysToSendThis.Count;i++)
 								_NetMsgObj_Send.Write((int)KeysToSendThis[i]);
 							_DH_Client.SendData(_NetMsgObj_Send);
 
-							_WB.ImageNotCompleteleyDistributed.Add(test, KeysToSendThis);
+							_WB.ImageNotCompleteleyDistributed.Add(imageIndex, KeysToSendThis);
 
 							_WB.DoPaint();
 							
@@ -2030,7 +2030,7 @@ namespace DH_Client
 			
 		}
 
-		private void menuItem6_Click(object sender, System.EventArgs e)
+		private void mi_Options_Click(object sender, System.EventArgs e)
 		{
 			Options _options = new Options(this);
 			_options.Show();	
@@ -2065,7 +2065,7 @@ namespace DH_Client
             pictbox_DrawWidth.Invalidate();
 		}
 
-		private void menuItem5_Click(object sender, System.EventArgs e)
+		private void mi_about_Click(object sender, System.EventArgs e)
 		{
 			frmAbout _frmAbout = new frmAbout(this);
 			_frmAbout.Show();	
