@@ -10,7 +10,7 @@ namespace DH_Client {
 	public class App_Path
 	{
 		/// <summary>
-		/// Empty until something assigns it; nothing shown here sets it.
+		/// Empty until frmMain's constructor sets it to Application.StartupPath.
 		/// </summary>
 		public static string AppPath = "";
 

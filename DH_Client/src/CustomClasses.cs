@@ -142,7 +142,7 @@ namespace DH_Client
         }
 
         /// <summary>
-        /// Gibt eine Message vom Typ NetMsgObj_Send zurück, welche Informationen zum Objekt enthä. Damit kann das Objekt an den Server per Socket versendet werden. 
+        /// Gibt eine Message vom Typ NetMsgObj_Send zurück, welche Informationen zum Objekt enthält. Damit kann das Objekt an den Server per Socket versendet werden. 
         /// </summary>
         public override NetMsgObj_Send GetSendMsg(int index)
         {
@@ -319,7 +319,7 @@ namespace DH_Client
         }
 
         /// <summary>
-        /// Gibt eine Message vom Typ NetMsgObj_Send zurück, welche Informationen zum Objekt enthä. Damit kann das Objekt an den Server per Socket versendet werden. 
+        /// Gibt eine Message vom Typ NetMsgObj_Send zurück, welche Informationen zum Objekt enthält. Damit kann das Objekt an den Server per Socket versendet werden. 
         /// </summary>
         public override NetMsgObj_Send GetSendMsg(int index) {
 
@@ -554,7 +554,7 @@ namespace DH_Client
         }
 
         /// <summary>
-        /// Gibt eine Message vom Typ NetMsgObj_Send zurück, welche Informationen zum Objekt enthä. Damit kann das Objekt an den Server per Socket versendet werden. 
+        /// Gibt eine Message vom Typ NetMsgObj_Send zurück, welche Informationen zum Objekt enthält. Damit kann das Objekt an den Server per Socket versendet werden. 
         /// </summary>
         public override NetMsgObj_Send GetSendMsg(int index) {
             NetMsgObj_Send _msg = new NetMsgObj_Send();
@@ -638,7 +638,7 @@ namespace DH_Client
             if (!_points.Contains(_p)) _points.Add(_p);
         }
         /// <summary>
-        /// Gibt eine Message vom Typ NetMsgObj_Send zurück, welche Informationen zum Objekt enthä. Damit kann das Objekt an den Server per Socket versendet werden.
+        /// Gibt eine Message vom Typ NetMsgObj_Send zurück, welche Informationen zum Objekt enthält. Damit kann das Objekt an den Server per Socket versendet werden.
         /// </summary>
         public override NetMsgObj_Send GetSendMsg(int index) {
             NetMsgObj_Send _msg = new NetMsgObj_Send();
@@ -867,7 +867,7 @@ namespace DH_Client
         }
 
         /// <summary>
-        /// Gibt eine Message vom Typ NetMsgObj_Send zurück, welche Informationen zum Objekt enthä. Damit kann das Objekt an den Server per Socket versendet werden.
+        /// Gibt eine Message vom Typ NetMsgObj_Send zurück, welche Informationen zum Objekt enthält. Damit kann das Objekt an den Server per Socket versendet werden.
         /// </summary>
         public override NetMsgObj_Send GetSendMsg(int index)
         {
@@ -995,7 +995,7 @@ namespace DH_Client
         }
 
         /// <summary>
-        /// Gibt eine Message vom Typ NetMsgObj_Send zurück, welche Informationen zum Objekt enthä. Damit kann das Objekt an den Server per Socket versendet werden.
+        /// Gibt eine Message vom Typ NetMsgObj_Send zurück, welche Informationen zum Objekt enthält. Damit kann das Objekt an den Server per Socket versendet werden.
         /// </summary>
         public override NetMsgObj_Send GetSendMsg(int index)
         {
@@ -1141,7 +1141,7 @@ namespace DH_Client
         }
 
         /// <summary>
-        /// Gibt eine Message vom Typ NetMsgObj_Send zurück, welche Informationen zum Objekt enthä. Damit kann das Objekt an den Server per Socket versendet werden.
+        /// Gibt eine Message vom Typ NetMsgObj_Send zurück, welche Informationen zum Objekt enthält. Damit kann das Objekt an den Server per Socket versendet werden.
         /// </summary>
         public override NetMsgObj_Send GetSendMsg(int index)
         {
@@ -1214,7 +1214,7 @@ namespace DH_Client
         }
 
         /// <summary>
-        /// Gibt eine Message vom Typ NetMsgObj_Send zurück, welche Informationen zum Objekt enthä. Damit kann das Objekt an den Server per Socket versendet werden.
+        /// Gibt eine Message vom Typ NetMsgObj_Send zurück, welche Informationen zum Objekt enthält. Damit kann das Objekt an den Server per Socket versendet werden.
         /// </summary>
         public override NetMsgObj_Send GetSendMsg(int index)
         {

@@ -125,7 +125,7 @@ namespace DH_Client
 		public frmMain()
 		{
 			//
-			// Fr die Windows Form-Designerunterstutzung ist der folgende Aufruf erforderlich.
+			// Für die Windows Form-Designerunterstützung ist der folgende Aufruf erforderlich.
 			//
 			InitializeComponent();
 										
@@ -181,8 +181,8 @@ namespace DH_Client
 
 		#region Vom Windows Form-Designer generierter Code
 		/// <summary>
-		/// Erforderliche Methode fr die Designerantuntersttung. Der Inhalt der 
-		/// Methode darf nicht mit dem Code-Editor ge ndert werden.
+		/// Erforderliche Methode für die Designerunterstützung. Der Inhalt der 
+		/// Methode darf nicht mit dem Code-Editor geändert werden.
 		/// </summary>
 		private void InitializeComponent()
 		{
@@ -800,7 +800,7 @@ namespace DH_Client
 		}
 
 		/// <summary>
-		/// Der Haupteinstiegspunkt fr die Anwendung
+		/// Der Haupteinstiegspunkt für die Anwendung
 		/// </summary>
 		[STAThread]
 		static void Main()
