@@ -386,11 +386,11 @@ namespace DH_Client
         /// Gibt den eindeutigen Bildnamen zurück. 
         /// </summary>
         private String GetHashFromImage() {
-            MD5 MD5 = new MD5CryptoServiceProvider();
-            byte[] PictureDataArray = MD5.ComputeHash(BildDatei.ToArray());
+            MD5 md5 = new MD5CryptoServiceProvider();
+            byte[] HashBytes = md5.ComputeHash(BildDatei.ToArray());
             String Hash = "";
-            for (int i = 0; i < PictureDataArray.Length; i++) { 
-                Hash += Convert.ToString(PictureDataArray[i], 16).PadLeft(2, '0'); 
+            for (int i = 0; i < HashBytes.Length; i++) { 
+                Hash += Convert.ToString(HashBytes[i], 16).PadLeft(2, '0'); 
             }
             String Extension = ""; 
             ImageFormat _format = new ImageFormat(new Guid (ImgFormatGuid));
@@ -424,13 +424,13 @@ namespace DH_Client
         private void SaveImageToCache() {
             
             if (!Directory.Exists(App_Path.AppPath + "\\cache")) Directory.CreateDirectory(App_Path.AppPath + "\\cache");
-            MD5 MD5 = new MD5CryptoServiceProvider();
-            byte[] PictureDataArray = MD5.ComputeHash(BildDatei.ToArray());
+            MD5 md5 = new MD5CryptoServiceProvider();
+            byte[] HashBytes = md5.ComputeHash(BildDatei.ToArray());
             String Hash = "";
 
-            for (int i = 0; i < PictureDataArray.Length; i++) { 
+            for (int i = 0; i < HashBytes.Length; i++) { 
                 // Hash des Bildes immer mit 2 Bytes darstellen. 
-                Hash += Convert.ToString(PictureDataArray[i], 16).PadLeft(2, '0'); 
+                Hash += Convert.ToString(HashBytes[i], 16).PadLeft(2, '0'); 
             }
             String Extension = "";
             ImageFormat _format = new ImageFormat(new Guid(ImgFormatGuid));
