@@ -198,7 +198,7 @@ namespace tcp_server
 			}
 			catch(SocketException se)
 			{
-				if(se.NativeErrorCode == 10054)//connection reset by peer
+				if(se.NativeErrorCode == (int)SocketError.ConnectionReset)
 					DisconnectSocket();
 				else
 				{
