@@ -5,13 +5,13 @@ namespace tcp_server
 {
 	public class TCPEventArgs : EventArgs
 	{
-		private byte[] mstrData;
+		private byte[] mbytData;
 		private System.Net.EndPoint m_EndPoint;
 		private int mintSocket = 0;
 
 		public byte[] message
 		{
-			get{ return mstrData; }
+			get{ return mbytData; }
 		}
 
 		public int socket_id
@@ -26,7 +26,7 @@ namespace tcp_server
 
 		public TCPEventArgs(byte[] message_data,int socket_id, System.Net.EndPoint endpoint)
 		{
-			mstrData = message_data;
+			mbytData = message_data;
 			mintSocket = socket_id;
 			m_EndPoint = endpoint;
 		}

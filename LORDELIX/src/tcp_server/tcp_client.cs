@@ -18,7 +18,7 @@ namespace tcp_server
         public byte[] CacheByteBuffer = new byte[0];
         logging log = new logging();
 		private byte[] mbytBuffer;
-		private byte[] mstrMessage = new byte[0];
+		private byte[] mbytMessage = new byte[0];
 		// Kept from the start: Mono asks the socket each time, which fails once the peer has reset it.
 		private System.Net.EndPoint mRemoteEndPoint;
 
@@ -156,38 +156,38 @@ namespace tcp_server
                     {
                         //if we have stuff in our cache let's add it
 						x=100;
-                        byte[] array = new byte[mstrMessage.Length + bytes + CacheByteBuffer.Length];
+                        byte[] array = new byte[mbytMessage.Length + bytes + CacheByteBuffer.Length];
 						x=200;
                         Array.Copy(CacheByteBuffer, array, CacheByteBuffer.Length);
 						x=300;
-                        Array.Copy(mstrMessage, 0, array, CacheByteBuffer.Length, mstrMessage.Length);
+                        Array.Copy(mbytMessage, 0, array, CacheByteBuffer.Length, mbytMessage.Length);
 						x=400;
-                        Array.Copy(mbytBuffer, 0, array, mstrMessage.Length + CacheByteBuffer.Length, bytes);
+                        Array.Copy(mbytBuffer, 0, array, mbytMessage.Length + CacheByteBuffer.Length, bytes);
 						x=500;
-                        mstrMessage = new byte[array.Length];
+                        mbytMessage = new byte[array.Length];
 						x=600;
-                        Array.Copy(array, mstrMessage, array.Length);
+                        Array.Copy(array, mbytMessage, array.Length);
 						x=700;
                         CacheByteBuffer = new byte[0];
                     }
                     else
                     {
 						x=800;
-                        byte[] array = new byte[mstrMessage.Length + bytes];
+                        byte[] array = new byte[mbytMessage.Length + bytes];
 						x=900;
-                        Array.Copy(mstrMessage, array, mstrMessage.Length);
+                        Array.Copy(mbytMessage, array, mbytMessage.Length);
 						x=1000;
-                        Array.Copy(mbytBuffer, 0, array, mstrMessage.Length, bytes);
+                        Array.Copy(mbytBuffer, 0, array, mbytMessage.Length, bytes);
 						x=1100;
-                        mstrMessage = new byte[array.Length];
+                        mbytMessage = new byte[array.Length];
 						x=1200;
-                        Array.Copy(array, mstrMessage, array.Length);
+                        Array.Copy(array, mbytMessage, array.Length);
                     }
 
 
 					if(BeginRead != null)
-						BeginRead(this, new TCPEventArgs(mstrMessage,mintID,sock.RemoteEndPoint));
-					mstrMessage = new byte[0];
+						BeginRead(this, new TCPEventArgs(mbytMessage,mintID,sock.RemoteEndPoint));
+					mbytMessage = new byte[0];
 					if(sock.Connected == true)
 						sock.BeginReceive(mbytBuffer, 0, mbytBuffer.Length, SocketFlags.None, new AsyncCallback(this.BeginReceive), sock);
 				}

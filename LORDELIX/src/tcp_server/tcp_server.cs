@@ -25,9 +25,9 @@ namespace tcp_server
         int mintBuffer = 1024;
         int mintConnections = 0;
 
-        ArrayList mintConnectionIDs = new ArrayList();
+        ArrayList mConnectionIDs = new ArrayList();
 		
-        public ArrayList ConnectionIDs { get { return mintConnectionIDs; } }
+        public ArrayList ConnectionIDs { get { return mConnectionIDs; } }
 
         // port = port to listen on...
 
@@ -242,7 +242,7 @@ namespace tcp_server
                             clients[x] = new tcp_client(list.EndAccept(ar), x);
                             mintConnections++;
                             //x is our index
-                            mintConnectionIDs.Add(x);
+                            mConnectionIDs.Add(x);
                         }
 
                         clients[x].BeginRead += new tcp_client.ReadEventHandler(ReadSocket);
@@ -298,7 +298,7 @@ namespace tcp_server
                 clients[e.socket_id] = null;
                 mintConnections--;
 
-                mintConnectionIDs.Remove(e.socket_id);
+                mConnectionIDs.Remove(e.socket_id);
             }
 
             if (BeginDisconnect != null)
